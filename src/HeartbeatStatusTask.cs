@@ -6,6 +6,7 @@ using Brimeto.SCS900.UI;
 
 using Brimeto.Notelib;
 using Brimeto.SCS900.Framework;
+using WorkflowArgs = Brimeto.SCS900.Framework.WorkflowArgs;
 using Brimeto.SCS900.Framework.Converter;
 using Brimeto.SCS900.Resources;
 using Brimeto.SCS900.Framework.Workflow;

@@ -262,7 +262,7 @@ internal partial class TccSyncTask : WorkflowPanelTask
                 CurrentTcc.SyncType = TccArchiver.SyncTypes.site;
                 break;
             case 1:
-                CurrentTcc.SyncType = TccArchiver.SyncTypes.wo;
+                CurrentTcc.SyncType = TccArchiver.SyncTypes.workorder;
                 CurrentTcc.DesignOrWOName = this.m_COMBOCONTRWorkOrder.SelectedItem.ToString();
                 break;
             case 2:

@@ -5,6 +5,7 @@ using System.IO;
 using TCC2.API;
 using TCC2.API.Filesystem;
 using Brimeto.SCS900.Framework;
+using WorkflowArgs = Brimeto.SCS900.Framework.WorkflowArgs;
 
 namespace Brimeto.SCS900.TccCE
 {

@@ -297,7 +297,7 @@ namespace Brimeto.SCS900.TccCE
             this.isSyncing = false;
 
             // Download the selected file from TCC
-            bool downloadSuccessful = BeginDownload(localName, uploadFile.Name, this.progressHandler);
+            bool downloadSuccessful = BeginDownload(uploadFile.Name, localName, this.progressHandler);
             if (!downloadSuccessful)
             {
                 return false;

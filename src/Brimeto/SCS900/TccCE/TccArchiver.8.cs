@@ -91,7 +91,7 @@ namespace Brimeto.SCS900.TccCE
                 currentFilePath = AllSiteSettings.ProjectPath;
 
                 currentFolderName = currentFilePath.Substring(0,currentFilePath.Length - 1);
-                return currentFolderName.Substring(0, currentFolderName.LastIndexOf('\\')) + "\\";
+                return currentFolderName.Substring(0, currentFolderName.LastIndexOf(Path.DirectorySeparatorChar)) + Path.DirectorySeparatorChar;
             }
         }
 
@@ -181,7 +181,13 @@ namespace Brimeto.SCS900.TccCE
             Standard = 0,
             Compact = 1,
             Extended = 2,
+            Absolute, CurrentUser, CurrentUserCurrentSite, Raw, Project, Download, Directory, Site, Design,
         }
+
+        // Suffixes (lower case) of files kept in the sync record, and the local separator of TCC paths
+        private const string GPS_EXTEN = ".gps";
+        private const string CSCEF_FILE = ".cscef";
+        private string GetTCCDirSeparator { get { return Path.DirectorySeparatorChar.ToString(); } }
 
         /// <summary>
         /// Stream wrapper that forwards every call to an inner stream.
@@ -462,5 +468,17 @@ namespace Brimeto.SCS900.TccCE
                 fileName = name;
             }
         }
+    }
+
+    /// <summary>Transfer-control file, whose folder is not created on TCC</summary>
+    internal static class TCCTransferCtrl
+    {
+        public const string ctrlfilename = "transfer.ctrl";
+    }
+
+    /// <summary>Part of a TCC path that marks the project (GeoData) area</summary>
+    internal static class SiteDirNames
+    {
+        public const string ProjectLocationPath = "/Brimeto GeoData";
     }
 }

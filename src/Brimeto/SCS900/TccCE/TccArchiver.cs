@@ -30,7 +30,7 @@ namespace Brimeto.SCS900.TccCE
         const string ArchiveFolderName = "Archive";
         #region private members
         // TCC session
-        private TCC2.API.Session apiSession;
+        private global::TCC2.API.Session apiSession;
 
         private FilespaceData filespace = null;
         private GetFile getFile = null;
@@ -133,12 +133,12 @@ namespace Brimeto.SCS900.TccCE
                     url = "https://ws-snvtest.brimetocloud.com";
                 }
 
-                apiSession = new TCC2.API.Session(url);
+                apiSession = new global::TCC2.API.Session(url);
             }
             else
             {
                 // Session initialization with TCC URL
-                apiSession = new TCC2.API.Session(TccArgs.BaseUrl);
+                apiSession = new global::TCC2.API.Session(TccArgs.BaseUrl);
             }
         }
 
@@ -198,7 +198,7 @@ namespace Brimeto.SCS900.TccCE
             }
 
             // Get a list of filespaces
-            GetFilespacesResult res = TCC2.API.Filesystem.FilesystemApi.GetFilespaces(apiSession);
+            GetFilespacesResult res = global::TCC2.API.Filesystem.FilesystemApi.GetFilespaces(apiSession);
 
             string org = TccArgs.Org.Value.ToString();
 
