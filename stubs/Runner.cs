@@ -87,7 +87,8 @@ namespace Brimeto.SCS900.Host
                 }
                 if (task.CancelRequested)
                     return false;
-                ui.PrintPanel();
+                if (!ui.PanelShown)
+                    ui.PrintPanel();
             }
         }
 

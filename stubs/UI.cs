@@ -298,6 +298,9 @@ namespace Brimeto.SCS900.UI
 
         public Panel Panel { get; set; }
 
+        /// <summary>Whether the panel was printed since the last line was read.</summary>
+        public bool PanelShown { get; private set; }
+
         public IGCStaticTextControl CreateStaticTextControl() { return new StaticTextControl(); }
         public IGCBitmapControl CreateBitmapControl() { return new BitmapControl(); }
         public Bitmap GetWorkflowDividerImage() { return new Bitmap(200, 2); }
@@ -317,6 +320,7 @@ namespace Brimeto.SCS900.UI
         public string ReadLine()
         {
             string line = input.ReadLine();
+            PanelShown = false;
             if (line != null)
                 Say(">", line);
             return line == null ? null : line.Trim();
@@ -337,6 +341,7 @@ namespace Brimeto.SCS900.UI
         {
             lock (gate)
             {
+                PanelShown = true;
                 for (int i = 0; i < Panel.Controls.Count; i++)
                 {
                     string text = Panel.Controls[i].VisibleInLayout ? Panel.Controls[i].Describe() : null;
