@@ -9,7 +9,7 @@ using Brimeto.SCS900.Host;
 
 namespace Brimeto.SCS900.Framework
 {
-    public enum LoggingLevels { Informational, Warning, Error }
+    public enum LoggingLevels { Informational }
 
     public enum EventServiceStatuses { Disabled, Enabled }
 

@@ -68,7 +68,6 @@ namespace Brimeto.SCS900.Data.DataManagement
 {
     public interface IGCPoint
     {
-        string Name { get; }
     }
 
     public interface IGCPolyline
@@ -180,9 +179,6 @@ namespace Brimeto.SCS900.Data.DataManagement
 
     internal class JobPoint : IGCPoint
     {
-        public JobPoint(string name) { Name = name; }
-
-        public string Name { get; private set; }
     }
 
     /// <summary>A work order's job document: its lines of points and queued issues.</summary>
@@ -214,7 +210,7 @@ namespace Brimeto.SCS900.Data.DataManagement
         public bool LoadShapeObjects(IShapeObjectStore store, object filter)
         {
             foreach (string line in lines.Where(l => l.StartsWith(PointLine)))
-                store.AddPoint(new JobPoint(line.Substring(PointLine.Length).Trim()));
+                store.AddPoint(new JobPoint());
             return true;
         }
 

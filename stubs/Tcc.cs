@@ -114,7 +114,7 @@ namespace TCC2.API.Filesystem
     {
     }
 
-    internal static class ProgressHolder
+    internal static class Progress
     {
         internal static void Raise(EventHandler<ProgressEventArgs> handler, object sender)
         {
@@ -278,7 +278,8 @@ namespace TCC2.API.Filesystem
         public GetFile(Session session) { this.session = session; }
 
         public event EventHandler<ProgressEventArgs> DownloadProgressChanged;
-        public event EventHandler<ProgressEventArgs> UploadProgressChanged;
+        /// <summary>A download sends nothing up.</summary>
+        public event EventHandler<ProgressEventArgs> UploadProgressChanged { add { } remove { } }
 
         /// <summary>Copies the file-space file <paramref name="remotePath"/> to the local file <paramref name="localPath"/>.</summary>
         public IAsyncResult BeginCall(string remotePath, string filespaceId, string localPath, object a, object b, object c, AsyncCallback callback, object state)
@@ -289,7 +290,7 @@ namespace TCC2.API.Filesystem
                 if (!File.Exists(source))
                     throw FilesystemApi.NotFound(remotePath);
                 File.Copy(source, localPath, true);
-                ProgressHolder.Raise(DownloadProgressChanged, this);
+                Progress.Raise(DownloadProgressChanged, this);
                 return null;
             }, callback, state);
             return call;
@@ -345,7 +346,7 @@ namespace TCC2.API.Filesystem
                     item.Stream.CopyTo(file);
                 File.SetCreationTimeUtc(target, item.CreateTime);
                 File.SetLastWriteTimeUtc(target, item.ModifyTime);
-                ProgressHolder.Raise(UploadProgressChanged, this);
+                Progress.Raise(UploadProgressChanged, this);
                 return new PutFileResult();
             }, callback, state);
         }

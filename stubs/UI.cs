@@ -91,11 +91,11 @@ namespace Brimeto.SCS900.UI
 
     public enum UIControlWidthType { FromInputText }
 
-    public enum UIFontType { Normal, ExpandablePanelSubTitle }
+    public enum UIFontType { ExpandablePanelSubTitle }
 
     public enum MessageBoxResultType { OK, Cancel, Yes, No }
 
-    public enum MessageBoxType { OK, OKCancel, YesNo }
+    public enum MessageBoxType { OKCancel, YesNo }
 
     /// <summary>A control as the runner sees it: a line of text, and a value the user may give it.</summary>
     internal abstract class Control : IGCUIControl
@@ -275,7 +275,8 @@ namespace Brimeto.SCS900.UI
 
         public Panel(WorkflowPanelTask task) { Task = task; }
 
-        public event KeyEventHandler KeyDown;
+        /// <summary>The runner sends no keys.</summary>
+        public event KeyEventHandler KeyDown { add { } remove { } }
 
         public void AddControl(IGCUIControl control) { Controls.Add((Control)control); }
     }
