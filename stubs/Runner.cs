@@ -106,7 +106,7 @@ namespace Brimeto.SCS900.Host
             }
             catch (Exception e)
             {
-                ui.Say("exception", e.GetType().Name + ": " + e.Message);
+                ui.Report(e);
                 return false;
             }
             return task.PostCommand == null || task.PostCommand.Run();

@@ -318,6 +318,12 @@ namespace Brimeto.SCS900.UI
             lock (gate) output.WriteLine(kind + ": " + text);
         }
 
+        /// <summary>Prints an exception that a command, a task or an event handler threw.</summary>
+        public void Report(Exception e)
+        {
+            Say("exception", e.GetType().Name + ": " + e.Message);
+        }
+
         public string ReadLine()
         {
             string line = input.ReadLine();
@@ -369,7 +375,7 @@ namespace Brimeto.SCS900.UI
             }
             catch (Exception e)
             {
-                Say("exception", e.GetType().Name + ": " + e.Message);
+                Report(e);
                 return true;
             }
         }

@@ -154,7 +154,7 @@ namespace Brimeto.SCS900.Framework.Workflow
             }
             catch (Exception e)
             {
-                Task.UI.Say("exception", e.GetType().Name + ": " + e.Message);
+                Task.UI.Report(e);
                 return false;
             }
         }
