@@ -51,7 +51,7 @@ namespace Brimeto.SCS900.TccCE
 
             FileInfo file2 = file1;
 
-            if (file2 == null || !file2.Exists)
+            if (file2 == null || !File.Exists(file2.FullName))
                 return true;
 
             try
@@ -62,7 +62,7 @@ namespace Brimeto.SCS900.TccCE
             }
             catch
             {
-                file2 = file1.CopyTo(Path.GetTempFileName() + ".tmp");
+                file2 = file1.CopyTo(Path.GetTempFileName(), true);
             }
             this.fileLocked = false;
 
@@ -70,13 +70,13 @@ namespace Brimeto.SCS900.TccCE
             while (iTryCount < 6)
             {
                 if (this.cancelRequested)
-                    return false;
+                    break;
 
                 if (BeginUpload(file2, file, this.progressHandler) && this.fileLocked)
                     break;
 
                 if (iTryCount == 5)
-                    return false;
+                    break;
                 ++iTryCount;
             }
 
@@ -350,8 +350,7 @@ namespace Brimeto.SCS900.TccCE
             {
                 this.AddPendingDirectory(this.ToLibraryPath(this.DesignsDirectory.FullName));
             }
-
-            if (!this.DesignsDirectory.Exists)
+            else if (!this.DesignsDirectory.Exists)
             {
                 this.directoriesToCreate.Add(this.ResolveLocalPath(this.SitesFolder.Name, PathKind.Directory));
             }
@@ -363,8 +362,7 @@ namespace Brimeto.SCS900.TccCE
             {
                 this.AddPendingDirectory(this.ToLibraryPath(this.WorkOrdersDirectory.FullName));
             }
-
-            if (!this.WorkOrdersDirectory.Exists)
+            else if (!this.WorkOrdersDirectory.Exists)
             {
                 this.directoriesToCreate.Add(this.ResolveLocalPath(this.ReportsFolder.Name, PathKind.Directory));
             }
