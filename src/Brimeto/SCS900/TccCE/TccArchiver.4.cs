@@ -261,13 +261,13 @@ namespace Brimeto.SCS900.TccCE
 
             if (s.StartsWith(SiteRootPath))
             {
-                if (s.Length > SiteRootPath.Length) return null;
+                if (s.Length <= SiteRootPath.Length) return null;
 
                 if (null != rootFolder)
                 {
                     foreach (IDirFolder folder in rootFolder.Folders)
                     {
-                        if (0 == string.Compare(folder.Name, s.Substring(SiteRootPath.Length), true))
+                        if (0 == string.Compare(folder.Name, s.Substring(SiteRootPath.Length + 1), true))
                         {
                             return folder;
                         }
