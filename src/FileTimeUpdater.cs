@@ -56,6 +56,9 @@ internal class FileTimeUpdater
             return false;
         }
 
+        Int64Parts creation = new Int64Parts(creationTime.ToFileTime());
+        Int64Parts lastAccess = new Int64Parts(lastAccessTime.ToFileTime());
+        Int64Parts lastWrite = new Int64Parts(lastWriteTime.ToFileTime());
         IntPtr handle = OpenFileHandle(fileName, FileAccessFlags.GenericWrite, FileShareMode.ShareWrite, CreationDisposition.OpenExisting, 0);
         if (handle.ToInt32() == InvalidHandle || handle == IntPtr.Zero)
         {
@@ -63,9 +66,6 @@ internal class FileTimeUpdater
             return false;
         }
 
-        Int64Parts creation = new Int64Parts(creationTime.ToFileTime());
-        Int64Parts lastAccess = new Int64Parts(lastAccessTime.ToFileTime());
-        Int64Parts lastWrite = new Int64Parts(lastWriteTime.ToFileTime());
         bool result = SetFileTime(handle, (byte[])creation, (byte[])lastAccess, (byte[])lastWrite);
         CloseHandle(handle);
         return result;

@@ -144,7 +144,7 @@ namespace Brimeto.SCS900.TccCE
       if (CheckLogIn(out tamStore, false) == false)
         return false;
 
-      bool bRetVal = false;
+      bool bRetVal = true;
       IGCJobDocument SelectedJobDoc = null;
       m_iCountReportsSent = 0;
 

@@ -166,6 +166,7 @@ namespace Brimeto.SCS900.TccCE
         private bool WriteSyncRecord()
         {
             FileInfo syncFile = null;
+            StreamWriter writeSR = null;
             try
             {
                 syncFile = new FileInfo(Path.Combine(AllSiteSettings.Instance.FilePath, 
@@ -176,7 +177,7 @@ namespace Brimeto.SCS900.TccCE
                     syncFile.Delete();
                 }
                 
-                StreamWriter writeSR = syncFile.CreateText();
+                writeSR = syncFile.CreateText();
                 if (folderPaths != null)
                 {
                     foreach (string wofile in folderPaths)
@@ -254,6 +255,8 @@ namespace Brimeto.SCS900.TccCE
             }
             catch
             {
+                if (writeSR != null)
+                    writeSR.Close();
                 return false;
             }
             return true;

@@ -300,6 +300,14 @@ namespace Brimeto.SCS900.TccCE
             bool downloadSuccessful = BeginDownload(uploadFile.Name, localName, this.progressHandler);
             if (!downloadSuccessful)
             {
+                try
+                {
+                    File.Delete(localName);
+                }
+                catch (Exception)
+                {
+                }
+
                 return false;
             }
 
