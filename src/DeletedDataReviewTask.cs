@@ -26,8 +26,9 @@ class DeletedDataReviewTask : WorkflowPanelTask
     private const int UNSELECTED = -1;
     private IGCCheckBoxGroupControl mCheckGroupFinished = null, mCheckGroupFileFinished = null;
     private int mFinishedSelected = UNSELECTED, mFinishedFileSelected = UNSELECTED;
-    private List<DirectoryInfo> mFinishedWOs = null, mFinishedDesigns = null;
-    private List<FileInfo> mFinishedFiles = null;
+    private List<DirectoryInfo> mFinishedWOs = null, mFinishedDesigns = null, mListedWOs = null;
+    private List<FileInfo> mFinishedFiles = null, mListedFiles = null;
+    private bool mArchiveCreated = false;
     private IGCUIFactory mUIFactory = null;
     #endregion
 
@@ -54,6 +55,8 @@ class DeletedDataReviewTask : WorkflowPanelTask
         mFinishedDesigns = TccSyncTask.CurrentTcc.ParseDesignsFromDeletes(dirs);
         mFinishedWOs = TccSyncTask.CurrentTcc.ParseWOsFromDeletes(dirs);
         mFinishedFiles = files;
+        mListedWOs = new List<DirectoryInfo>(mFinishedWOs);
+        mListedFiles = files == null ? null : new List<FileInfo>(files);
         
         //Display a note saying what data has been missing
         lblMessage = UIFactory.CreateStaticTextControl();
@@ -198,6 +201,9 @@ class DeletedDataReviewTask : WorkflowPanelTask
         int selectedIndex; 
         List<DirectoryInfo> finishedDirs = Args.GetData(TccArgs.DELETED_DIRS) as List<DirectoryInfo>;
         List<FileInfo> finishedFiles = Args.GetData(TccArgs.DELETED_FILES) as List<FileInfo>;
+        mFinishedWOs = new List<DirectoryInfo>(mListedWOs);
+        if (mListedFiles != null)
+            mFinishedFiles = new List<FileInfo>(mListedFiles);
 
         for (selectedIndex = mFinishedSelected; selectedIndex >= 0; selectedIndex--)
         {
@@ -263,7 +269,6 @@ class DeletedDataReviewTask : WorkflowPanelTask
         }
 
         //Deal with directories
-        bool archiveCreated = false;
         DirectoryInfo newFile = new DirectoryInfo(Path.Combine(Path.GetTempPath(),TccSyncTask.CurrentTccName));
         if (mFinishedWOs != null && mFinishedWOs.Count > 0)
         {
@@ -288,7 +293,7 @@ class DeletedDataReviewTask : WorkflowPanelTask
             
                 try
                 {
-                    if (!archiveCreated)
+                    if (!mArchiveCreated)
                     {
                         if (newFile.Exists)
                             newFile.Delete(true);
@@ -297,7 +302,7 @@ class DeletedDataReviewTask : WorkflowPanelTask
                     }
 
                     //Archive the directory
-                    archiveCreated = true;
+                    mArchiveCreated = true;
                     selectedDirectory.MoveTo(Path.Combine(newFile.FullName, selectedDirectory.Name));
                 }
                 catch (Exception)
@@ -320,13 +325,14 @@ class DeletedDataReviewTask : WorkflowPanelTask
                 {
                     if (!newFile.Exists)
                     {
-                        if (!archiveCreated)
+                        if (!mArchiveCreated)
                         {
                             newFile.Create();
-                            archiveCreated = true;
+                            mArchiveCreated = true;
                         }
                     }
 
+                    mArchiveCreated = true;
                     selectedFiles.MoveTo(Path.Combine(newFile.FullName, selectedFiles.Name));
                 }
                 catch (Exception)
@@ -337,7 +343,7 @@ class DeletedDataReviewTask : WorkflowPanelTask
         }
         
         //set the correct param value
-        if (archiveCreated)
+        if (mArchiveCreated)
         {
             TccSyncTask.CurrentTcc.ArchiveWOs = newFile;
             Args.SetData(TccArgs.ARCHIVE_DIR, newFile);

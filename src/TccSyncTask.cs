@@ -263,10 +263,20 @@ internal partial class TccSyncTask : WorkflowPanelTask
                 break;
             case 1:
                 CurrentTcc.SyncType = TccArchiver.SyncTypes.workorder;
+                if (this.m_COMBOCONTRWorkOrder.SelectedItem == null)
+                {
+                    errorMsg = SCS900Strings.Lbl_Workorder;
+                    return false;
+                }
                 CurrentTcc.DesignOrWOName = this.m_COMBOCONTRWorkOrder.SelectedItem.ToString();
                 break;
             case 2:
                 CurrentTcc.SyncType = TccArchiver.SyncTypes.design;
+                if (this.m_COMBOCONTRDesigns.SelectedItem == null)
+                {
+                    errorMsg = SCS900Strings.Lbl_DesignName;
+                    return false;
+                }
                 CurrentTcc.DesignOrWOName = this.m_COMBOCONTRDesigns.SelectedItem.ToString();
                 break;
         }

@@ -83,7 +83,7 @@ public class TccSyncTests
         using (TestHost host = TestHost.Tcc())
         {
             string wo3 = Path.Combine(host.Project, "North", "Work Orders", "WO3");
-            Directory.CreateDirectory(wo3);
+            host.Write("Data/Project/North/Work Orders/WO3/WO3", "point Q3\n");
             host.Write("Data/Project/TccSyncRecord.txt", wo3 + "\n");
             string listed = host.Run(args => new TCCWorkflow(args), "1 2\ncancel\n");
 
@@ -93,6 +93,57 @@ public class TccSyncTests
             Assert.Contains("ended: finished", output);
             Assert.Equal(!archive, Directory.Exists(wo3));
             Assert.Equal(archive, Directory.Exists(host.Server("Rover1Projects/North/WO3")));
+        }
+    }
+
+    [Theory]
+    [InlineData("ok\n4 1\nok\ncancel\nok\nok\n", "WO3", "WO1")]
+    [InlineData("ok\nok\ncancel\n4 2\nok\n", "WO1", "WO3")]
+    public void ValidatingTheReviewAgainAfterTheCloseQuestionIsCancelledArchivesWhatIsCheckedThen(string input, string kept, string archived)
+    {
+        using (TestHost host = TestHost.Tcc())
+        {
+            string workOrders = Path.Combine(host.Project, "North", "Work Orders");
+            host.Write("Data/Project/North/Work Orders/WO3/WO3", "point Q3\n");
+            host.Write("Data/Project/TccSyncRecord.txt", Path.Combine(workOrders, "WO3") + "\n" + Path.Combine(workOrders, "WO1") + "\n");
+
+            string output = host.Run(args => new TCCWorkflow(args), input);
+
+            Assert.Contains("ended: finished", output);
+            Assert.True(Directory.Exists(Path.Combine(workOrders, kept)));
+            Assert.False(Directory.Exists(Path.Combine(workOrders, archived)));
+            Assert.True(File.Exists(host.Server("Rover1Projects/North/" + archived + "/" + archived)));
+        }
+    }
+
+    [Fact]
+    public void ADeletedFileIsArchivedWhenTheTempArchiveFolderIsLeftFromAnEarlierRun()
+    {
+        using (TestHost host = TestHost.Tcc())
+        {
+            host.Write("Data/Project/TccSyncRecord.txt", Path.Combine(host.Project, "North", "notes.txt") + "\n");
+            Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "North"));
+
+            string output = host.Run(args => new TCCWorkflow(args), "ok\nok\n");
+
+            Assert.Contains("Lbl_FileDeleted", output);
+            Assert.Equal("site notes", File.ReadAllText(host.Server("Rover1Projects/North/notes.txt")));
+            Assert.False(File.Exists(Path.Combine(host.Project, "North", "notes.txt")));
+        }
+    }
+
+    [Fact]
+    public void AWorkOrderSyncWithNoWorkOrderToChooseIsRefused()
+    {
+        using (TestHost host = TestHost.Tcc())
+        {
+            string listed = host.Run(args => new TCCWorkflow(args), "cancel\n");
+
+            string output = host.Run(args => new TCCWorkflow(args), "2 " + Number(listed, "South") + "\n1 2\nok\ncancel\n");
+
+            Assert.Contains("error: Lbl_Workorder", output);
+            Assert.DoesNotContain("exception", output);
+            Assert.Contains("ended: cancelled", output);
         }
     }
 
