@@ -16,11 +16,11 @@ namespace Brimeto.SCS900.TccCE
 {
     public partial class TccArchiver
     {
-        private IDirFolder FirstChildFolder
+        private IDirFolder BackupsFolder
         {
             get
             {
-                IDirFolder folder = AttachmentsFolder;
+                IDirFolder folder = SystemFolder;
                 if (null == folder) return null;
 
                 foreach (IDirFolder f in folder.Folders)
@@ -71,10 +71,10 @@ namespace Brimeto.SCS900.TccCE
 
         private IDirFolder FindWorkOrderFolder(string s)
         {
-            if (null == ReportsFolder) return null;
+            if (null == WorkOrdersFolder) return null;
 
             IDirFolder wo_folder;
-            foreach (IDirFolder wfolder in ReportsFolder.Folders)
+            foreach (IDirFolder wfolder in WorkOrdersFolder.Folders)
             {
                 wo_folder = wfolder;
                 if (0 == string.Compare(GetLastPathSegment(((IDirBaseEntry)wo_folder).Name), s, true))
@@ -87,10 +87,10 @@ namespace Brimeto.SCS900.TccCE
 
         private IDirFolder FindDesignFolder(string s)
         {
-            if (null == SitesFolder) return null;
+            if (null == DesignsFolder) return null;
 
             IDirFolder des_folder;
-            foreach (IDirFolder dfolder in SitesFolder.Folders)
+            foreach (IDirFolder dfolder in DesignsFolder.Folders)
             {
                 des_folder = dfolder;
                 if (0 == string.Compare(GetLastPathSegment(((IDirBaseEntry)des_folder).Name), s, true))
@@ -106,7 +106,7 @@ namespace Brimeto.SCS900.TccCE
             return CollectUniqueNames(new DirectoryInfo(AllSiteSettings.Instance.FilePath), rootFolder, out sites);
         }
 
-        private string SiteRootPath2
+        private string LocalSitePath
         {
             get {
                 return Path.Combine(AllSiteSettings.Instance.FilePath, CurrentSite);
@@ -117,7 +117,7 @@ namespace Brimeto.SCS900.TccCE
         {
             get
             {
-                return new DirectoryInfo(Path.Combine(SiteRootPath2, SCS900Constants.WORKORDER_FOLDERNAME));
+                return new DirectoryInfo(Path.Combine(LocalSitePath, SCS900Constants.WORKORDER_FOLDERNAME));
             }
         }
 
@@ -125,7 +125,7 @@ namespace Brimeto.SCS900.TccCE
         {
             get
             {
-                return new DirectoryInfo(Path.Combine(SiteRootPath2, SCS900Constants.ATT_FOLDERNAME));
+                return new DirectoryInfo(Path.Combine(LocalSitePath, SCS900Constants.ATT_FOLDERNAME));
             }
         }
 
@@ -149,7 +149,7 @@ namespace Brimeto.SCS900.TccCE
         {
             get
             {
-                return new DirectoryInfo(Path.Combine(SiteRootPath2, SCS900Constants.DESIGN_FOLDERNAME));
+                return new DirectoryInfo(Path.Combine(LocalSitePath, SCS900Constants.DESIGN_FOLDERNAME));
             }
         }
 
@@ -191,12 +191,12 @@ namespace Brimeto.SCS900.TccCE
 
         public bool GetUniqueDesignList(out List<string> designs)
         {
-            return CollectUniqueNames(DesignsDirectory, SitesFolder, out designs);
+            return CollectUniqueNames(DesignsDirectory, DesignsFolder, out designs);
         }
 
         public bool GetUniqueWorkOrderList(out List<string> workOrders)
         {
-            return CollectUniqueNames(WorkOrdersDirectory, ReportsFolder, out workOrders);
+            return CollectUniqueNames(WorkOrdersDirectory, WorkOrdersFolder, out workOrders);
         }
 
         private string ToRelativeSitePath(string s)
@@ -278,12 +278,12 @@ namespace Brimeto.SCS900.TccCE
 
             if (s.StartsWith(SettingsPath))
             {
-                return FindFolderByPath(dataFolder, s.Substring(SettingsPath.Length));
+                return FindFolderByPath(settingsFolder, s.Substring(SettingsPath.Length));
             }
 
             if (s.StartsWith(GeoPath))
             {
-                return FindFolderByPath(designsFolder, s.Substring(GeoPath.Length));
+                return FindFolderByPath(geoDataFolder, s.Substring(GeoPath.Length));
             }
             return null;
         }

@@ -177,12 +177,12 @@ namespace Brimeto.SCS900.TccCE
 
         private bool StartUpload()
         {
-            return SyncFolder(SitesFolder, DesignsDirectory, true, PathKind.Project);
+            return SyncFolder(DesignsFolder, DesignsDirectory, true, PathKind.Project);
         }
 
         private bool StartDownload()
         {
-            return SyncFolder(ReportsFolder, WorkOrdersDirectory, false, PathKind.Project);
+            return SyncFolder(WorkOrdersFolder, WorkOrdersDirectory, false, PathKind.Project);
         }
 
         #region Utilities

@@ -275,7 +275,7 @@ namespace Brimeto.SCS900.TccCE
 
             CollectSiteChanges();
 
-            if (!SyncFolder(designsFolder, FindProjectDirectory(), true, PathKind.Design))
+            if (!SyncFolder(geoDataFolder, FindProjectDirectory(), true, PathKind.Design))
                 return false;
 
             if (!StartUpload())
@@ -328,7 +328,7 @@ namespace Brimeto.SCS900.TccCE
             if (!systemDirectory.Exists)
                 directoriesToCreate.Add(systemDirectory.FullName);
 
-            if (AttachmentsFolder == null)
+            if (SystemFolder == null)
                 AddPendingDirectory(ToLibraryPath(systemDirectory.FullName));
 
             DirectoryInfo templatesDirectory = SiteTemplatesDirectory;
@@ -336,7 +336,7 @@ namespace Brimeto.SCS900.TccCE
             if (!templatesDirectory.Exists)
                 directoriesToCreate.Add(templatesDirectory.FullName);
 
-            if (SubFolder == null)
+            if (TemplatesFolder == null)
                 AddPendingDirectory(ToLibraryPath(templatesDirectory.FullName));
 
             DirectoryInfo backupsDirectory = SiteBackupsDirectory;
@@ -344,7 +344,7 @@ namespace Brimeto.SCS900.TccCE
             if (!backupsDirectory.Exists)
                 directoriesToCreate.Add(backupsDirectory.FullName);
 
-            if (FirstChildFolder == null)
+            if (BackupsFolder == null)
                 AddPendingDirectory(ToLibraryPath(backupsDirectory.FullName));
         }
         #endregion

@@ -117,7 +117,7 @@ namespace Brimeto.SCS900.TccCE
             if (isFolderFake)
                 BuildRootPaths();
 
-            if (isSuccessful && TryGetFolder(SettingsPath, out dataFolder, out isFolderFake) == true)
+            if (isSuccessful && TryGetFolder(SettingsPath, out settingsFolder, out isFolderFake) == true)
                 return true;
 
             return false;
@@ -149,7 +149,7 @@ namespace Brimeto.SCS900.TccCE
             {
                 siteFolder = null;
                 FilesystemApi.BeginDir(apiSession, filespace.FilespaceId, SiteRootPath +
-                    StringDecoder.Decode("", 61566) + CurrentSite, true, new AsyncCallback(OnGeoDataListed), OnFinishedEvent);
+                    StringDecoder.Decode("", 61566) + CurrentSite, true, new AsyncCallback(OnSiteFolderListed), OnFinishedEvent);
             }
             catch (Exception )
             {
@@ -176,9 +176,9 @@ namespace Brimeto.SCS900.TccCE
 
             try
             {
-                designsFolder = null;
+                geoDataFolder = null;
                 FilesystemApi.BeginDir(apiSession, filespace.FilespaceId, GeoPath, true,
-                    new AsyncCallback(OnDesignsListed), OnFinishedEvent);
+                    new AsyncCallback(OnGeoDataFolderListed), OnFinishedEvent);
             }
             catch (Exception)
             {
@@ -343,82 +343,82 @@ namespace Brimeto.SCS900.TccCE
             }
         }
 
-        IDirFolder SitesFolder
+        IDirFolder DesignsFolder
         {
             get
             {
                 if (siteFolder == null)
                     return null;
 
-                foreach (IDirFolder m_SCSMachineProfileFolder in siteFolder.Folders)
+                foreach (IDirFolder folder in siteFolder.Folders)
                 {
-                    if (m_SCSMachineProfileFolder.IsFolder == false)
+                    if (folder.IsFolder == false)
                         continue;
 
-                    if (String.Compare(m_SCSMachineProfileFolder.Name, StringDecoder.Decode("", 57544), true) == 0)
-                        return m_SCSMachineProfileFolder;
+                    if (String.Compare(folder.Name, StringDecoder.Decode("", 57544), true) == 0)
+                        return folder;
                 }
 
                 return null;
             }
         }
 
-        IDirFolder ReportsFolder
+        IDirFolder WorkOrdersFolder
         {
             get
             {
                 if (siteFolder == null)
                     return null;
 
-                foreach (IDirFolder m_SCSGeoFolder in siteFolder.Folders)
+                foreach (IDirFolder folder in siteFolder.Folders)
                 {
-                    if (m_SCSGeoFolder.IsFolder == false)
+                    if (folder.IsFolder == false)
                         continue;
 
-                    if (String.Compare(m_SCSGeoFolder.Name, StringDecoder.Decode("", 58115), true) == 0)
-                        return m_SCSGeoFolder;
+                    if (String.Compare(folder.Name, StringDecoder.Decode("", 58115), true) == 0)
+                        return folder;
                 }
 
                 return null;
             }
         }
 
-        IDirFolder AttachmentsFolder
+        IDirFolder SystemFolder
         {
             get
             {
                 if (siteFolder == null)
                     return null;
 
-                foreach (IDirFolder prjfolder in siteFolder.Folders)
+                foreach (IDirFolder folder in siteFolder.Folders)
                 {
-                    if (prjfolder.IsFolder == false)
+                    if (folder.IsFolder == false)
                         continue;
 
-                    if (String.Compare(prjfolder.Name, StringDecoder.Decode("", 58666), true) == 0)
-                        return prjfolder;
+                    if (String.Compare(folder.Name, StringDecoder.Decode("", 58666), true) == 0)
+                        return folder;
                 }
 
                 return null;
             }
         }
 
-        IDirFolder SubFolder
+        IDirFolder TemplatesFolder
         {
             get
             {
-                IDirFolder SCSGeoFolderContainer = AttachmentsFolder;
+                IDirFolder systemFolder = SystemFolder;
 
-                if (SCSGeoFolderContainer == null)
+                if (systemFolder == null)
                     return null;
 
-                foreach (IDirFolder m_SCSWorkingGeoFolder in SCSGeoFolderContainer.Folders)
+                foreach (IDirFolder folder in systemFolder.Folders)
                 {
-                    if (m_SCSWorkingGeoFolder.IsFolder == false)
+                    if (folder.IsFolder == false)
                         continue;
 
-                    if (String.Compare(m_SCSWorkingGeoFolder.Name, StringDecoder.Decode("", 62515), true) == 0)
-                        return m_SCSWorkingGeoFolder;
+                    if (String.Compare(folder.Name, StringDecoder.Decode("", 62515), true) == 0)
+                        return folder;
                 }
 
                 return null;

@@ -28,14 +28,14 @@ namespace Brimeto.SCS900.TccCE
         {
             QueueDirectoryChanges();
 
-            bool success = SyncFolder(SubFolder, SiteTemplatesDirectory, true, PathKind.Extended);
+            bool success = SyncFolder(TemplatesFolder, SiteTemplatesDirectory, true, PathKind.Extended);
 
             if (!success)
             {
                 return false;
             }
 
-            ScanFolderRecursive(FirstChildFolder, SiteBackupsDirectory);
+            ScanFolderRecursive(BackupsFolder, SiteBackupsDirectory);
 
             return success;
         }
@@ -44,7 +44,7 @@ namespace Brimeto.SCS900.TccCE
         {
             CheckFilePathFolder();
             RecordMissingSiteFolder();
-            CheckSettingsFolder();
+            CheckWorkOrdersFolder();
 
             if (!SyncFolder(FindWorkOrderFolder(DesignOrWOName), FindWorkOrderDirectory(DesignOrWOName), false, PathKind.Extended))
             {
@@ -58,7 +58,7 @@ namespace Brimeto.SCS900.TccCE
         {
             CheckFilePathFolder();
             RecordMissingSiteFolder();
-            CheckSiteFolder();
+            CheckDesignsFolder();
 
             return SyncFolder(FindDesignFolder(DesignOrWOName), FindDesignDirectory(DesignOrWOName), true, PathKind.Extended);
         }

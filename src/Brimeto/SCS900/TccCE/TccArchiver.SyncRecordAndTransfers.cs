@@ -195,26 +195,26 @@ namespace Brimeto.SCS900.TccCE
                     }
                 }
 
-                if (SitesFolder != null)
+                if (DesignsFolder != null)
                 {
-                    foreach (IDirFolder fold in SitesFolder.Folders)
-                    {
-                        DirectoryInfo woDirInfo = new DirectoryInfo(ResolveLocalPath(fold.Name, PathKind.Absolute));
-                        if (IsSyncDirectory(woDirInfo))
-                        {
-                            writeSR.WriteLine(woDirInfo.FullName);
-                        }
-                    }
-                }
-
-                if (ReportsFolder != null)
-                {
-                    foreach (IDirFolder fold in ReportsFolder.Folders)
+                    foreach (IDirFolder fold in DesignsFolder.Folders)
                     {
                         DirectoryInfo designDirInfo = new DirectoryInfo(ResolveLocalPath(fold.Name, PathKind.Absolute));
                         if (IsSyncDirectory(designDirInfo))
                         {
                             writeSR.WriteLine(designDirInfo.FullName);
+                        }
+                    }
+                }
+
+                if (WorkOrdersFolder != null)
+                {
+                    foreach (IDirFolder fold in WorkOrdersFolder.Folders)
+                    {
+                        DirectoryInfo woDirInfo = new DirectoryInfo(ResolveLocalPath(fold.Name, PathKind.Absolute));
+                        if (IsSyncDirectory(woDirInfo))
+                        {
+                            writeSR.WriteLine(woDirInfo.FullName);
                         }
                     }
                 }

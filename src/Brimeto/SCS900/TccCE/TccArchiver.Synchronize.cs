@@ -344,27 +344,27 @@ namespace Brimeto.SCS900.TccCE
             }
         }
 
-        private void CheckSiteFolder()
+        private void CheckDesignsFolder()
         {
-            if (this.SitesFolder == null)
+            if (this.DesignsFolder == null)
             {
                 this.AddPendingDirectory(this.ToLibraryPath(this.DesignsDirectory.FullName));
             }
             else if (!this.DesignsDirectory.Exists)
             {
-                this.directoriesToCreate.Add(this.ResolveLocalPath(this.SitesFolder.Name, PathKind.Directory));
+                this.directoriesToCreate.Add(this.ResolveLocalPath(this.DesignsFolder.Name, PathKind.Directory));
             }
         }
 
-        private void CheckSettingsFolder()
+        private void CheckWorkOrdersFolder()
         {
-            if (this.ReportsFolder == null)
+            if (this.WorkOrdersFolder == null)
             {
                 this.AddPendingDirectory(this.ToLibraryPath(this.WorkOrdersDirectory.FullName));
             }
             else if (!this.WorkOrdersDirectory.Exists)
             {
-                this.directoriesToCreate.Add(this.ResolveLocalPath(this.ReportsFolder.Name, PathKind.Directory));
+                this.directoriesToCreate.Add(this.ResolveLocalPath(this.WorkOrdersFolder.Name, PathKind.Directory));
             }
         }
 

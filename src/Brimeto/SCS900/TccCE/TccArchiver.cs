@@ -38,8 +38,8 @@ namespace Brimeto.SCS900.TccCE
 
         private IDirFolder rootFolder = null;
         private IDirFolder siteFolder = null;
-        private IDirFolder designsFolder = null;
-        private IDirFolder dataFolder = null;
+        private IDirFolder geoDataFolder = null;
+        private IDirFolder settingsFolder = null;
 
         private List<string> filePaths = new List<string>(50);
 
@@ -244,7 +244,7 @@ namespace Brimeto.SCS900.TccCE
         /// Callback after listing the site folder on TCC
         /// </summary>
         /// <param name="result">IAyncResult associated with the BeginDir call</param>
-        private void OnGeoDataListed(IAsyncResult result)
+        private void OnSiteFolderListed(IAsyncResult result)
         {
             if (!result.IsCompleted)
             {
@@ -307,10 +307,10 @@ namespace Brimeto.SCS900.TccCE
         }
 
         /// <summary>
-        /// Callback after listing the designs folder on TCC
+        /// Callback after listing the GeoData folder on TCC
         /// </summary>
         /// <param name="result">IAyncResult associated with the BeginDir call</param>
-        private void OnDesignsListed(IAsyncResult result)
+        private void OnGeoDataFolderListed(IAsyncResult result)
         {
             if (!result.IsCompleted)
             {
@@ -318,10 +318,10 @@ namespace Brimeto.SCS900.TccCE
             }
 
             bool succeeded = false;
-            designsFolder = null;
+            geoDataFolder = null;
             try
             {
-                designsFolder = FilesystemApi.EndDir(apiSession, result).ContentAsFolder;
+                geoDataFolder = FilesystemApi.EndDir(apiSession, result).ContentAsFolder;
                 succeeded = true;
             }
             catch (TccException e)
@@ -361,7 +361,7 @@ namespace Brimeto.SCS900.TccCE
                 }
             }
         }
-        #endregion //Design folders sync
+        #endregion //Work order and Design project folders sync
 
         #region sync root checks
         /// <summary>
@@ -369,12 +369,12 @@ namespace Brimeto.SCS900.TccCE
         /// </summary>
         private bool IsUnderSyncRoot(DirectoryInfo directory)
         {
-            if (SiteRootPath2.Length > directory.FullName.Length)
+            if (LocalSitePath.Length > directory.FullName.Length)
             {
                 return false;
             }
 
-            return string.Compare(SiteRootPath2, directory.FullName.Substring(0, SiteRootPath2.Length), true) == 0;
+            return string.Compare(LocalSitePath, directory.FullName.Substring(0, LocalSitePath.Length), true) == 0;
         }
 
         /// <summary>
@@ -382,12 +382,12 @@ namespace Brimeto.SCS900.TccCE
         /// </summary>
         private bool IsFileUnderSyncRoot(FileInfo file)
         {
-            if (SiteRootPath2.Length > file.FullName.Length)
+            if (LocalSitePath.Length > file.FullName.Length)
             {
                 return false;
             }
 
-            return string.Compare(SiteRootPath2, file.FullName.Substring(0, SiteRootPath2.Length), true) == 0;
+            return string.Compare(LocalSitePath, file.FullName.Substring(0, LocalSitePath.Length), true) == 0;
         }
 
         /// <summary>
