@@ -345,7 +345,7 @@ class DeletedDataReviewTask : WorkflowPanelTask
         //set the correct param value
         if (mArchiveCreated)
         {
-            TccSyncTask.CurrentTcc.ArchiveWOs = newFile;
+            TccSyncTask.CurrentTcc.ArchiveDirectory = newFile;
             Args.SetData(TccArgs.ARCHIVE_DIR, newFile);
         }
         errorMsg = NLSmartString.Empty;

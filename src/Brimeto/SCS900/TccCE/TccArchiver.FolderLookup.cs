@@ -292,24 +292,24 @@ namespace Brimeto.SCS900.TccCE
         {
             if (!ar.IsCompleted) return;
 
-            isInitialized = false;
+            mkDirSucceeded = false;
             try
             {
                 FilesystemApi.EndMkDir(apiSession, ar);
-                isInitialized = true;
+                mkDirSucceeded = true;
             }
             catch (Exception)
             {
-                isInitialized = false;
+                mkDirSucceeded = false;
             }
             mkDirDone.Set();
         }
 
         private void FlushPendingDirectories()
         {
-            if (filePaths.Count <= 0) return;
+            if (remoteDirectoriesToCreate.Count <= 0) return;
 
-            CreateRemoteDirectories(filePaths);
+            CreateRemoteDirectories(remoteDirectoriesToCreate);
         }
 
         private void CreateQueuedDirectories()
@@ -325,11 +325,11 @@ namespace Brimeto.SCS900.TccCE
         {
             // before adding, make sure we don't already have it
             int uidx;
-            for(uidx=0; uidx < filePaths.Count; uidx++)
+            for(uidx=0; uidx < remoteDirectoriesToCreate.Count; uidx++)
             {
-                if (s == filePaths[uidx]) return;
+                if (s == remoteDirectoriesToCreate[uidx]) return;
             }
-            filePaths.Add(s);
+            remoteDirectoriesToCreate.Add(s);
         }
 
         private string ToLibraryPath(string s)

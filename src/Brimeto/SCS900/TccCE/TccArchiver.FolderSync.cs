@@ -19,7 +19,7 @@ namespace Brimeto.SCS900.TccCE
                 files = root.GetFiles();
                 foreach (FileInfo fi in files)
                 {
-                    filesToTransfer.Add(fi);
+                    filesToUpload.Add(fi);
                 }
                 DirectoryInfo[] subDirs = root.GetDirectories();
                 foreach (DirectoryInfo di in subDirs)
@@ -35,7 +35,7 @@ namespace Brimeto.SCS900.TccCE
 
             foreach (IDirFile ufi in root.Files)
             {
-                pendingEntries.Add(new ArchiveEntry(ufi.ModifyTime, ufi.CreateTime, BuildRemotePath(ufi.Name, dm)));
+                filesToDownload.Add(new ArchiveEntry(ufi.ModifyTime, ufi.CreateTime, BuildRemotePath(ufi.Name, dm)));
             }
 
             foreach (IDirFolder ufi in root.Folders)
@@ -107,11 +107,11 @@ namespace Brimeto.SCS900.TccCE
                                 {
                                     if (includeDeleted)
                                     {
-                                        pendingEntries.Add(new ArchiveEntry(tccDir.ModifyTime, tccDir.CreateTime, BuildRemotePath(tccDir.Name, dm)));
+                                        filesToDownload.Add(new ArchiveEntry(tccDir.ModifyTime, tccDir.CreateTime, BuildRemotePath(tccDir.Name, dm)));
                                     }
                                     else
                                     {
-                                        filesToTransfer.Add(localFilesInThisFolder[i]);
+                                        filesToUpload.Add(localFilesInThisFolder[i]);
                                     }
                                 }
                                 break;
@@ -121,7 +121,7 @@ namespace Brimeto.SCS900.TccCE
 
                     if (!localFileFound)
                     {
-                        pendingEntries.Add(new ArchiveEntry(tccDir.ModifyTime, tccDir.CreateTime, BuildRemotePath(tccDir.Name, dm)));
+                        filesToDownload.Add(new ArchiveEntry(tccDir.ModifyTime, tccDir.CreateTime, BuildRemotePath(tccDir.Name, dm)));
                     }
                 }
             }
@@ -145,7 +145,7 @@ namespace Brimeto.SCS900.TccCE
                     }
                     if (!bFound)
                     {
-                        filesToTransfer.Add(lfis[i]);
+                        filesToUpload.Add(lfis[i]);
                     }
                 }
             }
@@ -199,7 +199,7 @@ namespace Brimeto.SCS900.TccCE
                 CancelTransfer();
                 Thread.Sleep(2000); //Wait for a while for the upload process to shut down cleanly...
 
-                if (!isDisposed)
+                if (!syncFinished)
                 {
                     workerThread.Abort();                   
                 }
@@ -210,7 +210,7 @@ namespace Brimeto.SCS900.TccCE
         {
             List<string> vList = new List<string>(50);
             int ntry = 0;
-            isInitialized = false;
+            mkDirSucceeded = false;
 
             foreach (string strg in TCCDirs)
             {
@@ -232,7 +232,7 @@ namespace Brimeto.SCS900.TccCE
                 while (!mkDirDone.WaitOne()) ;
                 mkDirDone.Reset();
       
-                if (isInitialized)
+                if (mkDirSucceeded)
                 {
                     return true;
                 }
@@ -288,16 +288,16 @@ namespace Brimeto.SCS900.TccCE
 
         #region TCC High Level Methods
 
-        private bool TransferFile(ArchiveEntry uploadFile)
+        private bool DownloadFile(ArchiveEntry remoteFile)
         {
-            newFileCallback(uploadFile.Name);
+            newFileCallback(remoteFile.Name);
 
             // Define a local temporary name for this file
             string localName = Path.GetTempFileName();
-            this.isSyncing = false;
+            this.downloadSucceeded = false;
 
             // Download the selected file from TCC
-            bool downloadSuccessful = BeginDownload(uploadFile.Name, localName, this.progressHandler);
+            bool downloadSuccessful = BeginDownload(remoteFile.Name, localName, this.progressHandler);
             if (!downloadSuccessful)
             {
                 try
@@ -312,11 +312,11 @@ namespace Brimeto.SCS900.TccCE
             }
 
             // Wait until the file is successfully downloaded 
-            while (!this.completedEvent.WaitOne()) ;
-            this.completedEvent.Reset();          
+            while (!this.downloadDone.WaitOne()) ;
+            this.downloadDone.Reset();          
 
             // Abandon if user cancelled or file transfer failed 
-            if (this.cancelRequested || !this.isSyncing)
+            if (this.cancelRequested || !this.downloadSucceeded)
             {
                 try
                 {
@@ -330,7 +330,7 @@ namespace Brimeto.SCS900.TccCE
             }
 
             // Compute final file name
-            string localFileName = ResolveLocalPath(uploadFile.Name);
+            string localFileName = ResolveLocalPath(remoteFile.Name);
             if (localFileName == null)
             {
                 try
@@ -353,8 +353,8 @@ namespace Brimeto.SCS900.TccCE
 
                 File.Move(localName, localFileName);
 
-                DateTime modTime = DateTime.SpecifyKind(uploadFile.Modified, DateTimeKind.Utc);
-                DateTime createTime = DateTime.SpecifyKind(uploadFile.Created, DateTimeKind.Utc);
+                DateTime modTime = DateTime.SpecifyKind(remoteFile.Modified, DateTimeKind.Utc);
+                DateTime createTime = DateTime.SpecifyKind(remoteFile.Created, DateTimeKind.Utc);
                 FileTimeUpdater.SetFileTimes(localFileName, modTime, createTime, createTime);
             }
             catch (Exception)

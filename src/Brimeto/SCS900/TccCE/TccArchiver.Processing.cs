@@ -122,7 +122,7 @@ namespace Brimeto.SCS900.TccCE
                             continue;
                     }
 
-                    filesToTransfer.Add(localFile);
+                    filesToUpload.Add(localFile);
 
                     if (string.Compare(StringDecoder.Decode("", 61615), localFile.Extension, true) == 0 || string.Compare(StringDecoder.Decode("", 63176), localFile.Extension, true) == 0)
                     {
@@ -151,7 +151,7 @@ namespace Brimeto.SCS900.TccCE
 
                 if (!localSite.Exists)
                 {
-                    pendingEntries.Add(new ArchiveEntry(tccFile.ModifyTime,
+                    filesToDownload.Add(new ArchiveEntry(tccFile.ModifyTime,
                         tccFile.CreateTime, BuildRemotePath(tccFile.Name, PathKind.Site)));
                 }
                 else
@@ -172,7 +172,7 @@ namespace Brimeto.SCS900.TccCE
                     if (fileSimilarity)
                     {
                         CurrentSiteFilesEffected = true;
-                        pendingEntries.Add(new ArchiveEntry(tccFile.ModifyTime,
+                        filesToDownload.Add(new ArchiveEntry(tccFile.ModifyTime,
                             tccFile.CreateTime, BuildRemotePath(tccFile.Name, PathKind.Site)));
                     }
                 }
@@ -185,17 +185,17 @@ namespace Brimeto.SCS900.TccCE
         /// <param name="localPath"></param>
         public void RemoveMissingTCCDirFromList(string localPath)
         {
-            if (filePaths == null)
+            if (remoteDirectoriesToCreate == null)
                 return;
 
             string lowerPath = ToLibraryPath(localPath);
             
             //Remove the local path reference from the different lists
-            for (int pos = filePaths.Count - 1; pos >= 0; pos--)
+            for (int pos = remoteDirectoriesToCreate.Count - 1; pos >= 0; pos--)
             {
-                if (filePaths[pos].StartsWith(lowerPath, StringComparison.InvariantCultureIgnoreCase))
+                if (remoteDirectoriesToCreate[pos].StartsWith(lowerPath, StringComparison.InvariantCultureIgnoreCase))
                 {
-                    filePaths.RemoveAt(pos);
+                    remoteDirectoriesToCreate.RemoveAt(pos);
                 }
             }
 
@@ -204,11 +204,11 @@ namespace Brimeto.SCS900.TccCE
                 return;
             }
 
-            for (int pos = folderPaths.Count - 1; pos >= 0; pos--)
+            for (int pos = syncRecordPaths.Count - 1; pos >= 0; pos--)
             {
-                if (folderPaths[pos].StartsWith(localPath, StringComparison.InvariantCultureIgnoreCase))
+                if (syncRecordPaths[pos].StartsWith(localPath, StringComparison.InvariantCultureIgnoreCase))
                 {
-                    folderPaths.RemoveAt(pos);
+                    syncRecordPaths.RemoveAt(pos);
                 }
             }
         }

@@ -20,12 +20,12 @@ namespace Brimeto.SCS900.TccCE
             {
                 LogMessage(StringDecoder.Decode("", 63215));
                 lastPutFileResult = FilesystemApi.EndPutFile(apiSession, result);
-                fileLocked = true;
+                uploadSucceeded = true;
             }
             catch (TccException e)
             {
                 LogMessage("File Put Result Exception:" + e.ToString());
-                fileLocked = false;
+                uploadSucceeded = false;
             }
             catch (Exception e)
             {
@@ -35,7 +35,7 @@ namespace Brimeto.SCS900.TccCE
             finally
             {
                 LogMessage("File Put Result Successful!, releasing event...");
-                finishedEvent.Set();
+                uploadDone.Set();
             }
         }
 
@@ -48,11 +48,11 @@ namespace Brimeto.SCS900.TccCE
                 try
                 {
                     FilesystemApi.EndGetFile(apiSession, result);
-                    isSyncing = true;
+                    downloadSucceeded = true;
                 }
                 catch (Exception)
                 {
-                    isSyncing = false;
+                    downloadSucceeded = false;
                 }
             }
             finally
@@ -61,7 +61,7 @@ namespace Brimeto.SCS900.TccCE
                     getFile.UploadProgressChanged -= result.AsyncState as EventHandler<ProgressEventArgs>;
 
                 getFile = null;
-                completedEvent.Set();
+                downloadDone.Set();
             }
         }
         #endregion
@@ -109,7 +109,7 @@ namespace Brimeto.SCS900.TccCE
             bool isSuccessful;
             rootFolder = null; //set it here, or else the compiler will call us on it.
             directoriesToCreate.Clear();
-            filePaths.Clear();
+            remoteDirectoriesToCreate.Clear();
 
             //First We want to see if the root folder exists
             isSuccessful = TryGetFolder(SiteRootPath, out rootFolder, out isFolderFake);
@@ -127,7 +127,7 @@ namespace Brimeto.SCS900.TccCE
         {
             CurrentSite = site;
             directoriesToCreate.Clear();
-            filePaths.Clear();
+            remoteDirectoriesToCreate.Clear();
 
             int retries = 0;
             while (TryOpenSession() == false)
@@ -261,14 +261,14 @@ namespace Brimeto.SCS900.TccCE
         {
             if (WorkflowArgs.TccArgs.HasWorkgroup)
             {
-                filePaths.Add(StringDecoder.Decode("", 61566) + WorkflowArgs.TccArgs.Workgroup);
-                filePaths.Add(StringDecoder.Decode("", 61566) + WorkflowArgs.TccArgs.Workgroup + StringDecoder.Decode("", 61566) + WorkflowArgs.TccArgs.DeviceFriendlyName.StringValue);
-                filePaths.Add(StringDecoder.Decode("", 61566) + WorkflowArgs.TccArgs.Workgroup + StringDecoder.Decode("", 61566) + WorkflowArgs.TccArgs.DeviceFriendlyName.StringValue + StringDecoder.Decode("", 58767));
+                remoteDirectoriesToCreate.Add(StringDecoder.Decode("", 61566) + WorkflowArgs.TccArgs.Workgroup);
+                remoteDirectoriesToCreate.Add(StringDecoder.Decode("", 61566) + WorkflowArgs.TccArgs.Workgroup + StringDecoder.Decode("", 61566) + WorkflowArgs.TccArgs.DeviceFriendlyName.StringValue);
+                remoteDirectoriesToCreate.Add(StringDecoder.Decode("", 61566) + WorkflowArgs.TccArgs.Workgroup + StringDecoder.Decode("", 61566) + WorkflowArgs.TccArgs.DeviceFriendlyName.StringValue + StringDecoder.Decode("", 58767));
                 return;
             }
 
-            filePaths.Add(StringDecoder.Decode("", 61566) + WorkflowArgs.TccArgs.DeviceFriendlyName.StringValue);
-            filePaths.Add(StringDecoder.Decode("", 61566) + WorkflowArgs.TccArgs.DeviceFriendlyName.StringValue + StringDecoder.Decode("", 58767));
+            remoteDirectoriesToCreate.Add(StringDecoder.Decode("", 61566) + WorkflowArgs.TccArgs.DeviceFriendlyName.StringValue);
+            remoteDirectoriesToCreate.Add(StringDecoder.Decode("", 61566) + WorkflowArgs.TccArgs.DeviceFriendlyName.StringValue + StringDecoder.Decode("", 58767));
         }
         #endregion
 

@@ -157,7 +157,7 @@ namespace Brimeto.SCS900.TccCE
         #region public methods
         public void AddControlFileToArchiveOnTCC(System.IO.FileInfo sFile)
         {
-            designFiles.Add(sFile);
+            tccControlFiles.Add(sFile);
         }
 
         public void AddControlFileToArchiveOnController(System.IO.FileInfo sFile)

@@ -36,10 +36,10 @@ namespace Brimeto.SCS900.TccCE
                 return tccDeletes;
 
             LoadSyncRecords(syncFile);
-            if (folderPaths.Count <= 0)
+            if (syncRecordPaths.Count <= 0)
                 return tccDeletes;
 
-            foreach (string folderPath in folderPaths)
+            foreach (string folderPath in syncRecordPaths)
             {
                 DirectoryInfo dirInfo = null;
                 try
@@ -178,9 +178,9 @@ namespace Brimeto.SCS900.TccCE
                 }
                 
                 writeSR = syncFile.CreateText();
-                if (folderPaths != null)
+                if (syncRecordPaths != null)
                 {
-                    foreach (string wofile in folderPaths)
+                    foreach (string wofile in syncRecordPaths)
                     {
                         DirectoryInfo woDirInfo = new DirectoryInfo(wofile);
                         if (!IsSyncDirectory(woDirInfo))
@@ -231,9 +231,9 @@ namespace Brimeto.SCS900.TccCE
                     }
                 }
 
-                if (filePaths != null)
+                if (remoteDirectoriesToCreate != null)
                 {
-                    foreach (string designfile in filePaths)
+                    foreach (string designfile in remoteDirectoriesToCreate)
                     {
                         if (!IsInSyncTree(designfile))
                         {
@@ -319,9 +319,9 @@ namespace Brimeto.SCS900.TccCE
                 putFile.BeginCall(putItem, null, null, new AsyncCallback(OnPutFileComplete), null);
 
                 // wait for call to complete or thread to exit
-                while (!finishedEvent.WaitOne() && !cancelRequested)
+                while (!uploadDone.WaitOne() && !cancelRequested)
                     System.Threading.Thread.Sleep(1);
-                finishedEvent.Reset();
+                uploadDone.Reset();
             }
             catch (TccException tx)
             {

@@ -64,7 +64,7 @@ namespace Brimeto.SCS900.TccCE
             {
                 file2 = file1.CopyTo(Path.GetTempFileName(), true);
             }
-            this.fileLocked = false;
+            this.uploadSucceeded = false;
 
             int iTryCount = 0;
             while (iTryCount < 6)
@@ -72,7 +72,7 @@ namespace Brimeto.SCS900.TccCE
                 if (this.cancelRequested)
                     break;
 
-                if (BeginUpload(file2, file, this.progressHandler) && this.fileLocked)
+                if (BeginUpload(file2, file, this.progressHandler) && this.uploadSucceeded)
                     break;
 
                 if (iTryCount == 5)
@@ -95,7 +95,7 @@ namespace Brimeto.SCS900.TccCE
             if (this.cancelRequested)
                 return false;
 
-            return this.fileLocked;
+            return this.uploadSucceeded;
         }
 
         private bool MoveArchiveToSite()
@@ -126,17 +126,17 @@ namespace Brimeto.SCS900.TccCE
 
         private bool CopyFilesToFilespace()
         {
-            if (this.designFiles.Count == 0)
+            if (this.tccControlFiles.Count == 0)
                 return true;
             if (this.CurrentSite.Length <= 0)
                 return false;
 
-            for (int i = 0; i < this.designFiles.Count; ++i)
+            for (int i = 0; i < this.tccControlFiles.Count; ++i)
             {
                 string UploadPath;
                 string Result;
 
-                string fileName = this.designFiles[i].Name;
+                string fileName = this.tccControlFiles[i].Name;
                 string[] arStrParams = new string[5];
                 arStrParams[0] = this.DevicePath;
                 arStrParams[1] = StringDecoder.Decode("", 62484);
@@ -205,7 +205,7 @@ namespace Brimeto.SCS900.TccCE
         {
             if (this.archiveDirectory == null || !Directory.Exists(this.archiveDirectory.FullName))
             {
-                if (this.controllerControlFiles.Count == 0 && this.designFiles.Count == 0)
+                if (this.controllerControlFiles.Count == 0 && this.tccControlFiles.Count == 0)
                     return true;
             }
             if (this.CurrentSite.Length <= 0)
@@ -242,8 +242,8 @@ namespace Brimeto.SCS900.TccCE
         private void Synchronize()
         {
             bool bRes1 = false;
-            this.isDisposed = false;
-            this.filesToTransfer.Add(new FileInfo(Brimeto.SCS900.Framework.Settings.AllSiteSettings.Instance.Filename));
+            this.syncFinished = false;
+            this.filesToUpload.Add(new FileInfo(Brimeto.SCS900.Framework.Settings.AllSiteSettings.Instance.Filename));
             QueueProjectFile();
             this.cancelRequested = false;
 
@@ -254,11 +254,11 @@ namespace Brimeto.SCS900.TccCE
                 bRes1 = false;
             this.controllerControlFiles.Clear();
 
-            this.designFiles.Clear();
+            this.tccControlFiles.Clear();
 
             if (bRes1)
             {
-                foreach (FileInfo checkMeFileInfo in this.filesToTransfer)
+                foreach (FileInfo checkMeFileInfo in this.filesToUpload)
                 {
                     if (this.TryUploadFile(checkMeFileInfo, this.ToLibraryPath(checkMeFileInfo.FullName)))
                         continue;
@@ -270,32 +270,32 @@ namespace Brimeto.SCS900.TccCE
                 {
                     if (allFile.Value)
                     {
-                        this.TransferFile(new ArchiveEntry(allFile.Key.TCCModified, allFile.Key.TCCCreated, allFile.Key.TCCPath));
+                        this.DownloadFile(new ArchiveEntry(allFile.Key.TCCModified, allFile.Key.TCCCreated, allFile.Key.TCCPath));
                     }
                     else if (!this.TryUploadFile(allFile.Key.LocalFile, allFile.Key.TCCPath))
                         bRes1 = false;
                 }
 
-                this.filesToTransfer.Clear();
+                this.filesToUpload.Clear();
                 if (this.cancelRequested)
                 {
-                    this.pendingEntries.Clear();
+                    this.filesToDownload.Clear();
                     return;
                 }
-                foreach (ArchiveEntry file in this.pendingEntries)
+                foreach (ArchiveEntry file in this.filesToDownload)
                 {
                     if (this.cancelRequested)
                     {
                         break;
                     }
-                    if (this.TransferFile(file))
+                    if (this.DownloadFile(file))
 
                         continue;
                     bRes1 = false;
                 }
                 if (this.cancelRequested)
                 {
-                    this.pendingEntries.Clear();
+                    this.filesToDownload.Clear();
                     return;
                 }
             }
@@ -303,8 +303,8 @@ namespace Brimeto.SCS900.TccCE
 
             this.processCompleteCallback(bRes1);
 
-            this.pendingEntries.Clear();
-            this.isDisposed = true;
+            this.filesToDownload.Clear();
+            this.syncFinished = true;
 
             if (bRes1)
             {
@@ -327,7 +327,7 @@ namespace Brimeto.SCS900.TccCE
 
             if (archiveFileInfo.Exists)
             {
-                this.filesToTransfer.Add(archiveFileInfo);
+                this.filesToUpload.Add(archiveFileInfo);
                 return;
             }
 
@@ -337,7 +337,7 @@ namespace Brimeto.SCS900.TccCE
                 {
                     if (dirFile.Name == projectFileName)
                     {
-                        this.pendingEntries.Add(new ArchiveEntry(dirFile.ModifyTime, dirFile.CreateTime, this.BuildRemotePath(dirFile.Name, PathKind.Download)));
+                        this.filesToDownload.Add(new ArchiveEntry(dirFile.ModifyTime, dirFile.CreateTime, this.BuildRemotePath(dirFile.Name, PathKind.Download)));
                         return;
                     }
                 }

@@ -41,38 +41,38 @@ namespace Brimeto.SCS900.TccCE
         private IDirFolder geoDataFolder = null;
         private IDirFolder settingsFolder = null;
 
-        private List<string> filePaths = new List<string>(50);
+        private List<string> remoteDirectoriesToCreate = new List<string>(50);
 
         private List<string> directoriesToCreate = new List<string>(50);
 
-        private List<FileInfo> filesToTransfer = new List<FileInfo>(50);
+        private List<FileInfo> filesToUpload = new List<FileInfo>(50);
 
         private Dictionary<TCCConflict, bool> conflicts = new Dictionary<TCCConflict, bool>(10);
 
-        private List<TccArchiver.ArchiveEntry> pendingEntries = new List<TccArchiver.ArchiveEntry>(50);
+        private List<TccArchiver.ArchiveEntry> filesToDownload = new List<TccArchiver.ArchiveEntry>(50);
 
-        private List<FileInfo> designFiles = new List<FileInfo>();
+        private List<FileInfo> tccControlFiles = new List<FileInfo>();
 
         private List<FileInfo> controllerControlFiles = new List<FileInfo>();
 
         /// <summary>
         /// Paths read from the sync record file
         /// </summary>
-        private List<string> folderPaths = null;
+        private List<string> syncRecordPaths = null;
 
         private DirectoryInfo archiveDirectory = null;
 
-        private ManualResetEvent finishedEvent = new ManualResetEvent(false);
+        private ManualResetEvent uploadDone = new ManualResetEvent(false);
 
-        private bool isSyncing = false;
-        private bool fileLocked = false;
+        private bool downloadSucceeded = false;
+        private bool uploadSucceeded = false;
 
-        private ManualResetEvent completedEvent = new ManualResetEvent(false);
+        private ManualResetEvent downloadDone = new ManualResetEvent(false);
 
         private ManualResetEvent mkDirDone = new ManualResetEvent(false);
 
         private bool cancelRequested = false;
-        private bool isDisposed = false;
+        private bool syncFinished = false;
 
         private Thread workerThread;
 
@@ -84,7 +84,7 @@ namespace Brimeto.SCS900.TccCE
 
         private string[] ignoredExtensions;
 
-        private bool isInitialized = false;
+        private bool mkDirSucceeded = false;
         #endregion //private members
 
         #region delegates
@@ -230,7 +230,7 @@ namespace Brimeto.SCS900.TccCE
         /// <summary>
         /// Sets the path to the archive directory
         /// </summary>
-        public DirectoryInfo ArchiveWOs
+        public DirectoryInfo ArchiveDirectory
         {
             set
             {
@@ -459,9 +459,9 @@ namespace Brimeto.SCS900.TccCE
             //  read the sync record into a list of strings
             LoadSyncRecords(syncRecord);
 
-            if (this.folderPaths.Count > 0)
+            if (this.syncRecordPaths.Count > 0)
             {
-                foreach (string curFile in this.folderPaths)
+                foreach (string curFile in this.syncRecordPaths)
                 {
                     FileInfo deleteMe = null;
 
@@ -503,18 +503,18 @@ namespace Brimeto.SCS900.TccCE
         /// <param name="site_track">the site track file</param>
         private void LoadSyncRecords(FileInfo site_track)
         {
-            if (folderPaths == null)
+            if (syncRecordPaths == null)
             {
-                folderPaths = new List<string>(100);
+                syncRecordPaths = new List<string>(100);
             }
 
-            folderPaths.Clear();
+            syncRecordPaths.Clear();
 
             StreamReader reader = site_track.OpenText();
 
             while (!reader.EndOfStream)
             {
-                folderPaths.Add(reader.ReadLine().Trim());
+                syncRecordPaths.Add(reader.ReadLine().Trim());
             }
 
             reader.Close();
