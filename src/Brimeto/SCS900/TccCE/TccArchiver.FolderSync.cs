@@ -58,7 +58,7 @@ namespace Brimeto.SCS900.TccCE
             return true;
         }
 
-        private bool SyncFolder(IDirFolder tccFolder, DirectoryInfo local, bool includeDeleted, PathKind dm)
+        private bool SyncFolder(IDirFolder tccFolder, DirectoryInfo local, bool preferServerCopy, PathKind dm)
         {
             if (local != null && !local.Exists)
             {
@@ -90,7 +90,7 @@ namespace Brimeto.SCS900.TccCE
                     DirectoryInfo subLocal = new DirectoryInfo(ResolveLocalPath(tccDir.Name, dm)); //Local path to current subdir
                     if (!subLocal.Exists) subLocal = null;
 
-                    SyncFolder((IDirFolder)tccDir, subLocal, includeDeleted, dm);
+                    SyncFolder((IDirFolder)tccDir, subLocal, preferServerCopy, dm);
                 }
                 else
                 {
@@ -105,7 +105,7 @@ namespace Brimeto.SCS900.TccCE
                                 localFileFound = true;
                                 if (IsFileChanged((IDirFile)tccDir, localFilesInThisFolder[i]))
                                 {
-                                    if (includeDeleted)
+                                    if (preferServerCopy)
                                     {
                                         filesToDownload.Add(new ArchiveEntry(tccDir.ModifyTime, tccDir.CreateTime, BuildRemotePath(tccDir.Name, dm)));
                                     }
@@ -167,7 +167,7 @@ namespace Brimeto.SCS900.TccCE
                     }
                     if (!bFound)
                     {
-                        SyncFolder(null, ldirs[i], includeDeleted, dm);
+                        SyncFolder(null, ldirs[i], preferServerCopy, dm);
                     }
                 }
             }
@@ -175,12 +175,12 @@ namespace Brimeto.SCS900.TccCE
             return true;
         }
 
-        private bool StartUpload()
+        private bool SyncDesignsFolder()
         {
             return SyncFolder(DesignsFolder, DesignsDirectory, true, PathKind.Project);
         }
 
-        private bool StartDownload()
+        private bool SyncWorkOrdersFolder()
         {
             return SyncFolder(WorkOrdersFolder, WorkOrdersDirectory, false, PathKind.Project);
         }

@@ -226,15 +226,15 @@ namespace Brimeto.SCS900.TccCE
             switch (SyncType)
             {
                 case SyncTypes.site:
-                    if (!StartProcessingThread(onProgressChanged, OnStartNewFile, SyncComplete))
+                    if (!StartSiteSyncThread(onProgressChanged, OnStartNewFile, SyncComplete))
                         return false;
                     break;
                 case SyncTypes.workorder:
-                    if (!StartArchiveThread(onProgressChanged, OnStartNewFile, SyncComplete))
+                    if (!StartWorkOrderSyncThread(onProgressChanged, OnStartNewFile, SyncComplete))
                         return false;
                     break;
                 case SyncTypes.design:
-                    if (!StartExportThread(onProgressChanged, OnStartNewFile, SyncComplete))
+                    if (!StartDesignSyncThread(onProgressChanged, OnStartNewFile, SyncComplete))
                         return false;
                     break;
             }
@@ -251,13 +251,13 @@ namespace Brimeto.SCS900.TccCE
             switch (SyncType)
             {
                 case SyncTypes.site:
-                    result = PrepareSync();
+                    result = PrepareSiteSync();
                     break;
                 case SyncTypes.workorder:
-                    result = CanSyncSite();
+                    result = PrepareWorkOrderSync();
                     break;
                 case SyncTypes.design:
-                    result = CanSyncWorkOrder();
+                    result = PrepareDesignSync();
                     break;
             }
 
@@ -269,7 +269,7 @@ namespace Brimeto.SCS900.TccCE
             return result;
         }
 
-        private bool PrepareSync()
+        private bool PrepareSiteSync()
         {
             CheckFilePathFolder();
 
@@ -278,13 +278,13 @@ namespace Brimeto.SCS900.TccCE
             if (!SyncFolder(geoDataFolder, FindProjectDirectory(), true, PathKind.Design))
                 return false;
 
-            if (!StartUpload())
+            if (!SyncDesignsFolder())
                 return false;
 
-            if (!StartDownload())
+            if (!SyncWorkOrdersFolder())
                 return false;
 
-            if (!ExportArchive())
+            if (!SyncSystemFolder())
                 return false;
 
             return true;

@@ -24,7 +24,7 @@ namespace Brimeto.SCS900.TccCE
         #endregion
 
         #region private methods
-        private bool ExportArchive()
+        private bool SyncSystemFolder()
         {
             QueueDirectoryChanges();
 
@@ -40,7 +40,7 @@ namespace Brimeto.SCS900.TccCE
             return success;
         }
 
-        private bool CanSyncSite()
+        private bool PrepareWorkOrderSync()
         {
             CheckFilePathFolder();
             RecordMissingSiteFolder();
@@ -54,7 +54,7 @@ namespace Brimeto.SCS900.TccCE
             return true;
         }
 
-        private bool CanSyncWorkOrder()
+        private bool PrepareDesignSync()
         {
             CheckFilePathFolder();
             RecordMissingSiteFolder();
@@ -107,7 +107,7 @@ namespace Brimeto.SCS900.TccCE
             return null;
         }
 
-        private bool StartProcessingThread(EventHandler<ProgressEventArgs> handler, OnNewFile onNewFile, OnProcessComplete onProcessComplete)
+        private bool StartSiteSyncThread(EventHandler<ProgressEventArgs> handler, OnNewFile onNewFile, OnProcessComplete onProcessComplete)
         {
             progressHandler = handler;
             newFileCallback = onNewFile;
@@ -122,7 +122,7 @@ namespace Brimeto.SCS900.TccCE
             return true;
         }
 
-        private bool StartArchiveThread(EventHandler<ProgressEventArgs> handler, OnNewFile onNewFile, OnProcessComplete onProcessComplete)
+        private bool StartWorkOrderSyncThread(EventHandler<ProgressEventArgs> handler, OnNewFile onNewFile, OnProcessComplete onProcessComplete)
         {
             progressHandler = handler;
             newFileCallback = onNewFile;
@@ -137,7 +137,7 @@ namespace Brimeto.SCS900.TccCE
             return true;
         }
 
-        private bool StartExportThread(EventHandler<ProgressEventArgs> handler, OnNewFile onNewFile, OnProcessComplete onProcessComplete)
+        private bool StartDesignSyncThread(EventHandler<ProgressEventArgs> handler, OnNewFile onNewFile, OnProcessComplete onProcessComplete)
         {
             progressHandler = handler;
             newFileCallback = onNewFile;
