@@ -25,7 +25,7 @@ namespace Brimeto.SCS900.TccCE
 
                 foreach (IDirFolder f in folder.Folders)
                 {
-                    if (((IDirBaseEntry)f).IsFolder && 0 == string.Compare(((IDirBaseEntry)f).Name, SCS900Constants.FOLDER_TEST, true))
+                    if (f.IsFolder && 0 == string.Compare(f.Name, SCS900Constants.FOLDER_TEST, true))
                     {
                         return f;
                     }
@@ -73,11 +73,9 @@ namespace Brimeto.SCS900.TccCE
         {
             if (null == WorkOrdersFolder) return null;
 
-            IDirFolder wo_folder;
-            foreach (IDirFolder wfolder in WorkOrdersFolder.Folders)
+            foreach (IDirFolder wo_folder in WorkOrdersFolder.Folders)
             {
-                wo_folder = wfolder;
-                if (0 == string.Compare(GetLastPathSegment(((IDirBaseEntry)wo_folder).Name), s, true))
+                if (0 == string.Compare(GetLastPathSegment(wo_folder.Name), s, true))
                 {
                     return wo_folder;
                 }
@@ -89,11 +87,9 @@ namespace Brimeto.SCS900.TccCE
         {
             if (null == DesignsFolder) return null;
 
-            IDirFolder des_folder;
-            foreach (IDirFolder dfolder in DesignsFolder.Folders)
+            foreach (IDirFolder des_folder in DesignsFolder.Folders)
             {
-                des_folder = dfolder;
-                if (0 == string.Compare(GetLastPathSegment(((IDirBaseEntry)des_folder).Name), s, true))
+                if (0 == string.Compare(GetLastPathSegment(des_folder.Name), s, true))
                 {
                     return des_folder;
                 }

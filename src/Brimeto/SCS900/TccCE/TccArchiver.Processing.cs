@@ -40,9 +40,7 @@ namespace Brimeto.SCS900.TccCE
                 return;
 
             DirectoryInfo localSite = new DirectoryInfo(Path.Combine(Framework.Settings.AllSiteSettings.Instance.FilePath, CurrentSite));
-            IDirFolder tccSite = siteFolder;
-
-            if (tccSite == null)
+            if (siteFolder == null)
             {
                 AddPendingDirectory(SiteRootPath + StringDecoder.Decode("", 61566) + CurrentSite);
             }

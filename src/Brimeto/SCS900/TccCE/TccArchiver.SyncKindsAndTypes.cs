@@ -67,9 +67,8 @@ namespace Brimeto.SCS900.TccCE
         {
             if (CurrentSite.Length > 0)
             {
-                DirectoryInfo siteDirectoryOnController = new DirectoryInfo(System.IO.Path.Combine(((NLSettings)AllSiteSettings.Instance).FilePath, CurrentSite));
-                IDirFolder root = siteFolder;
-                if (null == root)
+                DirectoryInfo siteDirectoryOnController = new DirectoryInfo(System.IO.Path.Combine(AllSiteSettings.Instance.FilePath, CurrentSite));
+                if (null == siteFolder)
                 {
                     AddPendingDirectory(SiteRootPath + StringDecoder.Decode("", 61566) + CurrentSite);
                 }

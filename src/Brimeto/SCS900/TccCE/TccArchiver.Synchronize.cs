@@ -14,7 +14,7 @@ namespace Brimeto.SCS900.TccCE
             {
                 List<string> arr = new List<string>();
                 arr.Add(TCCDestPath);
-                bool isSuccess = CreateRemoteDirectories(arr);
+                CreateRemoteDirectories(arr);
             }
 
             FileInfo[] fileInfoArray = dirInfo.GetFiles();
@@ -43,26 +43,22 @@ namespace Brimeto.SCS900.TccCE
         {
             if (this.cancelRequested)
                 return false;
-            OnNewFile newFileHandler = this.newFileCallback;
-            string str2 = progressMsg;
+            this.newFileCallback(progressMsg);
 
-            newFileHandler(str2);
-            FileInfo file1 = localFile;
+            FileInfo fileToUpload = localFile;
 
-            FileInfo file2 = file1;
-
-            if (file2 == null || !File.Exists(file2.FullName))
+            if (fileToUpload == null || !File.Exists(fileToUpload.FullName))
                 return true;
 
             try
             {
-                StreamWriter fileWriterToCheckExistanceOfUploadingFilesInProjectFolder = file1.AppendText();
+                StreamWriter writer = localFile.AppendText();
 
-                fileWriterToCheckExistanceOfUploadingFilesInProjectFolder.Close();
+                writer.Close();
             }
             catch
             {
-                file2 = file1.CopyTo(Path.GetTempFileName(), true);
+                fileToUpload = localFile.CopyTo(Path.GetTempFileName(), true);
             }
             this.uploadSucceeded = false;
 
@@ -72,7 +68,7 @@ namespace Brimeto.SCS900.TccCE
                 if (this.cancelRequested)
                     break;
 
-                if (BeginUpload(file2, file, this.progressHandler) && this.uploadSucceeded)
+                if (BeginUpload(fileToUpload, file, this.progressHandler) && this.uploadSucceeded)
                     break;
 
                 if (iTryCount == 5)
@@ -80,12 +76,11 @@ namespace Brimeto.SCS900.TccCE
                 ++iTryCount;
             }
 
-            if (!file1.Equals(file2))
+            if (!localFile.Equals(fileToUpload))
             {
-                FileInfo fileToDelete = file2;
                 try
                 {
-                    File.Delete(fileToDelete.FullName);
+                    File.Delete(fileToUpload.FullName);
                 }
                 catch (Exception)
                 {
@@ -133,34 +128,18 @@ namespace Brimeto.SCS900.TccCE
 
             for (int i = 0; i < this.tccControlFiles.Count; ++i)
             {
-                string UploadPath;
-                string Result;
-
                 string fileName = this.tccControlFiles[i].Name;
-                string[] arStrParams = new string[5];
-                arStrParams[0] = this.DevicePath;
-                arStrParams[1] = StringDecoder.Decode("", 62484);
-                arStrParams[2] = this.CurrentSite;
-                arStrParams[3] = @"/";
-                arStrParams[4] = fileName;
-                UploadPath = String.Concat(arStrParams);
-
-                string[] arStrParams2 = new string[5];
-                arStrParams2[0] = this.DevicePath;
-                arStrParams2[1] = @"Projects/";
-                arStrParams2[2] = this.CurrentSite;
-                arStrParams2[3] = @"/";
-                arStrParams2[4] = fileName;
-                Result = String.Concat(arStrParams2);
+                string sourcePath = this.DevicePath + StringDecoder.Decode("", 62484) + this.CurrentSite + @"/" + fileName;
+                string targetPath = this.DevicePath + @"Projects/" + this.CurrentSite + @"/" + fileName;
 
                 try
                 {
                     FilesystemApi.Copy(
                         this.apiSession,
                         this.filespace.FilespaceId,
-                        UploadPath,
+                        sourcePath,
                         this.filespace.FilespaceId,
-                        Result, true);
+                        targetPath, true);
                 }
                 catch (Exception)
                 {
@@ -180,13 +159,7 @@ namespace Brimeto.SCS900.TccCE
             for (int i = 0; i < this.controllerControlFiles.Count; ++i)
             {
                 FileInfo fileInfo = this.controllerControlFiles[i];
-                string[] arStrParams = new string[5];
-                arStrParams[0] = this.DevicePath;
-                arStrParams[1] = @"Projects/";
-                arStrParams[2] = this.CurrentSite;
-                arStrParams[3] = @"/";
-                arStrParams[4] = fileInfo.Name;
-                if (!TryUploadFile(fileInfo, String.Concat(arStrParams)))
+                if (!TryUploadFile(fileInfo, this.DevicePath + @"Projects/" + this.CurrentSite + @"/" + fileInfo.Name))
                     return false;
             }
             return true;
@@ -241,39 +214,39 @@ namespace Brimeto.SCS900.TccCE
 
         private void Synchronize()
         {
-            bool bRes1 = false;
+            bool succeeded = false;
             this.syncFinished = false;
             this.filesToUpload.Add(new FileInfo(Brimeto.SCS900.Framework.Settings.AllSiteSettings.Instance.Filename));
             QueueProjectFile();
             this.cancelRequested = false;
 
             if (CreateArchiveFolderIfNeeded())
-                bRes1 = RunArchive();
+                succeeded = RunArchive();
 
             else
-                bRes1 = false;
+                succeeded = false;
             this.controllerControlFiles.Clear();
 
             this.tccControlFiles.Clear();
 
-            if (bRes1)
+            if (succeeded)
             {
-                foreach (FileInfo checkMeFileInfo in this.filesToUpload)
+                foreach (FileInfo fileInfo in this.filesToUpload)
                 {
-                    if (this.TryUploadFile(checkMeFileInfo, this.ToLibraryPath(checkMeFileInfo.FullName)))
+                    if (this.TryUploadFile(fileInfo, this.ToLibraryPath(fileInfo.FullName)))
                         continue;
-                    bRes1 = false;
-                    if (!bRes1)
+                    succeeded = false;
+                    if (!succeeded)
                         break;
                 }
-                foreach (var allFile in this.conflicts)
+                foreach (var conflict in this.conflicts)
                 {
-                    if (allFile.Value)
+                    if (conflict.Value)
                     {
-                        this.DownloadFile(new ArchiveEntry(allFile.Key.TCCModified, allFile.Key.TCCCreated, allFile.Key.TCCPath));
+                        this.DownloadFile(new ArchiveEntry(conflict.Key.TCCModified, conflict.Key.TCCCreated, conflict.Key.TCCPath));
                     }
-                    else if (!this.TryUploadFile(allFile.Key.LocalFile, allFile.Key.TCCPath))
-                        bRes1 = false;
+                    else if (!this.TryUploadFile(conflict.Key.LocalFile, conflict.Key.TCCPath))
+                        succeeded = false;
                 }
 
                 this.filesToUpload.Clear();
@@ -291,7 +264,7 @@ namespace Brimeto.SCS900.TccCE
                     if (this.DownloadFile(file))
 
                         continue;
-                    bRes1 = false;
+                    succeeded = false;
                 }
                 if (this.cancelRequested)
                 {
@@ -301,12 +274,12 @@ namespace Brimeto.SCS900.TccCE
             }
 
 
-            this.processCompleteCallback(bRes1);
+            this.processCompleteCallback(succeeded);
 
             this.filesToDownload.Clear();
             this.syncFinished = true;
 
-            if (bRes1)
+            if (succeeded)
             {
                 if (this.archiveDirectory != null && this.archiveDirectory.Exists)
                     try
