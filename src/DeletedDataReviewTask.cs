@@ -269,7 +269,7 @@ class DeletedDataReviewTask : WorkflowPanelTask
         }
 
         //Deal with directories
-        DirectoryInfo newFile = new DirectoryInfo(Path.Combine(Path.GetTempPath(),TccSyncTask.CurrentTccName));
+        DirectoryInfo newFile = new DirectoryInfo(Path.Combine(Path.GetTempPath(),TccSyncTask.CurrentSiteName));
         if (mFinishedWOs != null && mFinishedWOs.Count > 0)
         {
             foreach (DirectoryInfo selectedDirectory in mFinishedWOs)

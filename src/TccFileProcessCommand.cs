@@ -17,15 +17,14 @@ internal class TccFileProcessCommand : Brimeto.SCS900.Framework.Workflow.Asynchr
         }
     }
 
-    public TccFileProcessCommand(TccSyncTask task) : base((WorkflowPanelTask)task)
+    public TccFileProcessCommand(TccSyncTask task) : base(task)
     {
         this.task = task;
     }
 
     protected override bool OnStart()
     {
-        NLSmartString title = SCS900Strings.Lbl_Synchronizing;
-        base.SetMessageBoxTitle(title);
+        base.SetMessageBoxTitle(SCS900Strings.Lbl_Synchronizing);
         base.UpdateWaitMessageBox(SCS900Strings.Lbl_RetrievingTCCData);
         return true;
     }

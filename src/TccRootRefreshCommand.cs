@@ -19,7 +19,7 @@ internal class TccRootRefreshCommand : Brimeto.SCS900.Framework.Workflow.Synchro
         }
     }
 
-    public TccRootRefreshCommand(TccSyncTask task) : base((WorkflowPanelTask)task)
+    public TccRootRefreshCommand(TccSyncTask task) : base(task)
     {
         this.task = task;
     }
@@ -49,9 +49,7 @@ internal class TccRootRefreshCommand : Brimeto.SCS900.Framework.Workflow.Synchro
         this.completionEvent.Reset();
         base.SetMessageBoxTitle(SCS900Strings.Lbl_Synchronizing);
         base.UpdateWaitMessageBox(SCS900Strings.Lbl_RetrievingTCCData);
-        ThreadStart start = new ThreadStart(this.RefreshRootData);
-        Thread thread = new Thread(start);
-        thread.Start();
+        new Thread(new ThreadStart(this.RefreshRootData)).Start();
         while (!this.completionEvent.WaitOne())
         {
         }
@@ -63,12 +61,12 @@ internal class TccRootRefreshCommand : Brimeto.SCS900.Framework.Workflow.Synchro
     {
         if (!this.success)
         {
-            this.task.SuppressValidation = false;
+            this.task.LoggedOn = false;
             base.ShowErrorMessage(SCS900Strings.Info_CouldNotLogOnToTCC);
         }
         else
         {
-            this.task.SuppressValidation = true;
+            this.task.LoggedOn = true;
         }
 
         return true;

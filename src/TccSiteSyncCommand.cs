@@ -17,7 +17,7 @@ internal class TccSiteSyncCommand : Brimeto.SCS900.Framework.Workflow.Synchronou
         }
     }
 
-    public TccSiteSyncCommand(TccSyncTask task) : base((WorkflowPanelTask)task)
+    public TccSiteSyncCommand(TccSyncTask task) : base(task)
     {
         this.task = task;
     }
@@ -39,7 +39,7 @@ internal class TccSiteSyncCommand : Brimeto.SCS900.Framework.Workflow.Synchronou
         this.completionEvent.Reset();
         base.SetMessageBoxTitle(SCS900Strings.Lbl_Synchronizing);
         base.UpdateWaitMessageBox(SCS900Strings.Lbl_RetrievingTCCData);
-        TccSyncTask.CurrentTcc.RefreshTCCSiteData(TccSyncTask.CurrentTccName, new TccArchiver.OnProcessComplete(this.OnRefreshComplete));
+        TccSyncTask.CurrentTcc.RefreshTCCSiteData(TccSyncTask.CurrentSiteName, new TccArchiver.OnProcessComplete(this.OnRefreshComplete));
         while (!this.completionEvent.WaitOne())
         {
         }
@@ -51,12 +51,12 @@ internal class TccSiteSyncCommand : Brimeto.SCS900.Framework.Workflow.Synchronou
     {
         if (!this.success)
         {
-            this.task.SuppressValidation = false;
+            this.task.LoggedOn = false;
             base.ShowErrorMessage(SCS900Strings.Info_CouldNotLogOnToTCC);
         }
         else
         {
-            this.task.SuppressValidation = true;
+            this.task.LoggedOn = true;
         }
 
         return true;

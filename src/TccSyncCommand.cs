@@ -30,8 +30,7 @@ internal class TccSyncCommand : Brimeto.SCS900.Framework.Workflow.AsynchronousCo
 
     protected override bool OnStart()
     {
-        NLSmartString title = SCS900Strings.Lbl_Synchronizing;
-        base.SetMessageBoxTitle(title);
+        base.SetMessageBoxTitle(SCS900Strings.Lbl_Synchronizing);
         base.UpdateWaitMessageBox(SCS900Strings.Lbl_RetrievingTCCData);
         return true;
     }
@@ -74,7 +73,7 @@ internal class TccSyncCommand : Brimeto.SCS900.Framework.Workflow.AsynchronousCo
         {
             if (!TccArgs.ClosedSite.BoolValue)
             {
-                if (TccSyncTask.CurrentTccName == OpenWOWorkflowArgs.SelectedSite.StringValue)
+                if (TccSyncTask.CurrentSiteName == OpenWOWorkflowArgs.SelectedSite.StringValue)
                 {
                     string message = SCS900Strings.Msg_SynchonizationCompleted.ToString() + StringDecoder.Decode("", 59781) + SCS900Strings.Lbl_FileOpen.ToString();
                     base.ShowInfoMessage(NLSmartString.FromFixedText(message));
@@ -100,7 +99,7 @@ internal class TccSyncCommand : Brimeto.SCS900.Framework.Workflow.AsynchronousCo
                     DirectoryInfo directory = archiveDir as DirectoryInfo;
                     if (directory.Exists)
                     {
-                        string sitePath = Path.Combine(AllSiteSettings.Instance.FilePath, TccSyncTask.CurrentTccName);
+                        string sitePath = Path.Combine(AllSiteSettings.Instance.FilePath, TccSyncTask.CurrentSiteName);
                         directory.MoveTo(Path.Combine(sitePath, StringDecoder.Decode("", 58115)));
                     }
                 }

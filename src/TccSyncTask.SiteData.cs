@@ -26,7 +26,7 @@ internal partial class TccSyncTask
                 return;
         }
 
-        CurrentTccName = SiteComboBox.SelectedItem.ToString();
+        CurrentSiteName = SiteComboBox.SelectedItem.ToString();
         RunCommandUntilFinish(new TccSiteSyncCommand(this), this.OnSyncCancelled);
 
         CurrentTcc.GetUniqueWorkOrderList(out names);

@@ -16,11 +16,11 @@ internal partial class TccSyncTask : WorkflowPanelTask
     IGCComboBoxControl m_COMBOCONTRDesigns;         
 	IGCComboBoxControl m_COMBOCONTRJobsites;
     private static TccArchiver currentTcc;
-    bool syncCollision = false;
-    bool syncForce = false;
-    bool doReports;
+    bool isDirty = false;
+    bool isRefreshPending = false;
+    bool loggedOn;
 
-    private static string currentTccName;
+    private static string currentSiteName;
 
     #region General Utility
     public IGCComboBoxControl SiteComboBox
@@ -41,17 +41,17 @@ internal partial class TccSyncTask : WorkflowPanelTask
         set { TccSyncTask.currentTcc = value; }
     }
 
-    public static string CurrentTccName
+    public static string CurrentSiteName
     {
-        get { return TccSyncTask.currentTccName; }
-        set { TccSyncTask.currentTccName = value; }
+        get { return TccSyncTask.currentSiteName; }
+        set { TccSyncTask.currentSiteName = value; }
     }
     #endregion
 
     #region Constructor
     public TccSyncTask(IWorkflowArgs args) : base(args)
 	{
-        SetPreCommand(new TccRootRefreshCommand(this), this.OnCheckIfPreCommandIsBeRun);
+        SetPreCommand(new TccRootRefreshCommand(this), this.OnPreCommandFinished);
         SetPostCommand(new TccFileProcessCommand(this));
     }
     #endregion
@@ -90,12 +90,6 @@ internal partial class TccSyncTask : WorkflowPanelTask
     internal bool HasNoConflicts()
     {
         return !HasConflicts();
-    }
-    internal bool HasDeletedFilesWithConflicts()
-    {
-        if (HasConflicts() && !HasDeletedFiles())
-            return true;
-        return false;
     }
     internal bool HasNoDeletedFiles()
     {
@@ -167,24 +161,24 @@ internal partial class TccSyncTask : WorkflowPanelTask
        // link up events to the panel
        panel.KeyDown += HandleKeyDown;
 
-       syncCollision = false;
+       isDirty = false;
 
         return true;
     }
 
     internal bool IsDirty()
     {
-        return syncCollision;        
+        return isDirty;        
     }
 
     internal bool IsRefreshPending()
     {
-        return syncForce;       
+        return isRefreshPending;       
     }
 
-    public bool SuppressValidation
+    public bool LoggedOn
     {
-        set { this.doReports = value; }
+        set { this.loggedOn = value; }
     }
     
     protected void HandleKeyDown(object sender, KeyEventArgs e)
@@ -193,13 +187,13 @@ internal partial class TccSyncTask : WorkflowPanelTask
 
     protected override void OnUpdateOpenedTaskPanel()
     {
-        syncCollision = false;
-        syncForce = false;
+        isDirty = false;
+        isRefreshPending = false;
     }
 
-    private void OnCheckIfPreCommandIsBeRun()
+    private void OnPreCommandFinished()
     {
-        if (!doReports)
+        if (!loggedOn)
         {
             var reportIssuesCommand = new SendCheckReportIssuesToServerCommand(this);
 

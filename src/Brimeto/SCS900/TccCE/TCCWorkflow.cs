@@ -55,7 +55,7 @@ namespace Brimeto.SCS900.TccCE
 
             AddTaskLink(sync, new ConditionChecker(sync.HasDeletedFiles), deletedData);
 
-            AddTaskLink(sync, new ConditionChecker(sync.HasDeletedFilesWithConflicts), conflicts);
+            AddTaskLink(sync, new ConditionChecker(sync.HasConflictsWithoutDeletedFiles), conflicts);
 
             AddTaskLink(deletedData, new ConditionChecker(sync.HasConflicts), conflicts);
 
