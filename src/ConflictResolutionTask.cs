@@ -26,7 +26,7 @@ internal class ConflictResolutionTask : WorkflowPanelTask
 
     protected override bool OnCreatePanel(IGCExpandablePanel panel, IGCUIFactory UIFactory)
     {
-        var rb = null as IGCRadioButtonGroupControl;
+        IGCRadioButtonGroupControl rb = null;
 
         m_radioButtons.Clear();
 
@@ -92,23 +92,22 @@ internal class ConflictResolutionTask : WorkflowPanelTask
             int i = 0;
             foreach (var rb in m_radioButtons)
             {
-                bool selectedIndex;
+                bool download;
                 if (rb.SelectedIndex == 0)
-                    selectedIndex = true;
+                    download = true;
                 else
-                    selectedIndex = false;
+                    download = false;
 
                 // set selected file conflict value
                 var item = conflicts.ElementAt(i);
-                conflicts[item.Key] = selectedIndex;
+                conflicts[item.Key] = download;
 
                 // queue the file for the controller or the TCC archive
-                var cfi = conflicts.ElementAt(i);
-                var file = cfi.Key.LocalFile;
+                var file = item.Key.LocalFile;
                 
                 if (file.Name.ToLower().EndsWith(".ctb"))
                 {
-                    if (selectedIndex)
+                    if (download)
                     {
                         TccSyncTask.CurrentTcc.AddControlFileToArchiveOnController(file);
                     }

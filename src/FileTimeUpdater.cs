@@ -66,7 +66,7 @@ internal class FileTimeUpdater
             return false;
         }
 
-        bool result = SetFileTime(handle, (byte[])creation, (byte[])lastAccess, (byte[])lastWrite);
+        bool result = SetFileTime(handle, creation, lastAccess, lastWrite);
         CloseHandle(handle);
         return result;
     }

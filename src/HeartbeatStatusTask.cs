@@ -175,12 +175,12 @@ class HeartbeatStatusTask : WorkflowPanelTask
             }
         }
 
-        Boolean hidePositionLabel = false;
+        Boolean labelsChanged = false;
 
         if (m_label.StaticText != labelStr)
         {
             m_label.StaticText = labelStr;
-            hidePositionLabel = true;
+            labelsChanged = true;
         }
 
         Boolean isCalibrated = SCS900ShapeObjectDB.Instance.GetProjectionEngine().IsCalibrated();
@@ -189,10 +189,10 @@ class HeartbeatStatusTask : WorkflowPanelTask
         {
             this.m_positionLabel.StaticText = SCS900Strings.Status_HBNoPosSinceNoCalib;
             this.m_positionLabel.VisibleInLayoutButHide = !isCalibrated;
-            hidePositionLabel = true;
+            labelsChanged = true;
         }
 
-        if (hidePositionLabel && panelIsAlreadyShown)
+        if (labelsChanged && panelIsAlreadyShown)
         {
             RefreshPanelDisplay();
         }

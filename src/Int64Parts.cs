@@ -2,16 +2,16 @@ using System;
 
 class Int64Parts
 {
-	private byte[] ipData;
+	private byte[] data;
 
 	#region Constructors
 	/// <summary>
 	///  Constructor initialized with a long value.
 	/// </summary> 
-	/// <param name="pliIpAddress">The 8 byte value</param> 
-	public Int64Parts( long pliIpAddress )
+	/// <param name="value">The 8 byte value</param> 
+	public Int64Parts( long value )
 	{
-		ipData = BitConverter.GetBytes(pliIpAddress);
+		data = BitConverter.GetBytes(value);
 	}
 
 	/// <summary>
@@ -19,7 +19,7 @@ class Int64Parts
 	/// </summary> 
 	public Int64Parts()
 	{
-		ipData = new byte[8];
+		data = new byte[8];
 	}
 
 	#endregion
@@ -28,24 +28,24 @@ class Int64Parts
 
 	public uint LowPart 
 	{ 
-		get {  return BitConverter.ToUInt32 (ipData,0); }
-		set { Buffer.BlockCopy(BitConverter.GetBytes(value),0,ipData,0,4); }
+		get {  return BitConverter.ToUInt32 (data,0); }
+		set { Buffer.BlockCopy(BitConverter.GetBytes(value),0,data,0,4); }
 	}
 
 	public uint HighPart
 	{
-		get { return BitConverter.ToUInt32 (ipData,4); }
-		set { Buffer.BlockCopy(BitConverter.GetBytes(value),0,ipData,4,4); }
+		get { return BitConverter.ToUInt32 (data,4); }
+		set { Buffer.BlockCopy(BitConverter.GetBytes(value),0,data,4,4); }
 	}
 
 	/// <summary>
 	///  Implicit Conversion operator from Int64Parts to byte[]
 	/// </summary> 
-	/// <param name="pliValue">The Int64Parts value</param> 
+	/// <param name="parts">The Int64Parts value</param> 
 	/// <returns>The byte[]</returns>
-	public static implicit operator byte[](Int64Parts pliValue)
+	public static implicit operator byte[](Int64Parts parts)
 	{
-		return pliValue.ipData;
+		return parts.data;
 	}
 
 	#endregion

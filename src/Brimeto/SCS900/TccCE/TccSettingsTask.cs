@@ -14,7 +14,7 @@ namespace Brimeto.SCS900.TccCE
 
         private IGCEditableTextControl tbOrganization;
         private IGCEditableTextControl tbPassword;
-        private IGCStaticTextControl tbDeciceIdLabel;
+        private IGCStaticTextControl tbDeviceIdLabel;
         private IGCStaticTextControl tbDeviceIdValue;
         private IGCEditableTextControl tbDeviceName;
         private IGCEditableTextControl tbWorkgroup;
@@ -35,13 +35,13 @@ namespace Brimeto.SCS900.TccCE
 		}
         protected override bool  OnCreatePanel(IGCExpandablePanel panel, IGCUIFactory UIFactory)
         {
-            tbDeciceIdLabel = UIFactory.CreateStaticTextControl();
-            tbDeciceIdLabel.StaticTextLabel = SCS900Strings.Lbl_DeviceId;
-            tbDeciceIdLabel.AutoWidth = 40;
+            tbDeviceIdLabel = UIFactory.CreateStaticTextControl();
+            tbDeviceIdLabel.StaticTextLabel = SCS900Strings.Lbl_DeviceId;
+            tbDeviceIdLabel.AutoWidth = 40;
             tbDeviceIdValue = UIFactory.CreateStaticTextControl();
-            tbDeviceIdValue.StaticText = (Brimeto.Notelib.NLFixedTextSmartString)Brimeto.Notelib.NLSmartString.FromFixedText(WorkflowArgs.TccArgs.GetDeviceId(GetUIFactory().Application));
+            tbDeviceIdValue.StaticText = Brimeto.Notelib.NLSmartString.FromFixedText(WorkflowArgs.TccArgs.GetDeviceId(GetUIFactory().Application));
             tbDeviceIdValue.AutoWidth = (tbDeviceIdValue.StaticText.ToString().Length > 35 ? 100 : 60);
-            panel.AddControl(tbDeciceIdLabel);
+            panel.AddControl(tbDeviceIdLabel);
             panel.AddControl(tbDeviceIdValue);
             tbDeviceName = UIFactory.CreateEditableTextControl();
             tbDeviceName.LabelText = SCS900Strings.Lbl_DeviceName;
@@ -107,9 +107,9 @@ namespace Brimeto.SCS900.TccCE
             // Set the new workgroup name
             WorkflowArgs.TccArgs.SetWorkgroup((BaseWorkflowArgs)Args, tbWorkgroup.ValueText.ToString());
 
-            string sProjectPath1 = Settings.AllSiteSettings.ProjectPath;
+            string sProjectPath = Settings.AllSiteSettings.ProjectPath;
 
-            string sPath = Path.Combine(sProjectPath1, WorkflowArgs.TccArgs.SyncRecordFileName);
+            string sPath = Path.Combine(sProjectPath, WorkflowArgs.TccArgs.SyncRecordFileName);
 
             // Remove the sync record after connecting to another workgroup
             if (string.Compare(WorkflowArgs.TccArgs.Workgroup, oldWorkgroupName, true) != 0)
