@@ -18,7 +18,7 @@ namespace Brimeto.Notelib
 
         public static NLSmartString FromFixedText(string text)
         {
-            return new NLFixedTextSmartString(text);
+            return new NLSmartString(text);
         }
 
         public static NLSmartString From(int value)
@@ -29,13 +29,6 @@ namespace Brimeto.Notelib
         public override string ToString()
         {
             return text;
-        }
-    }
-
-    public class NLFixedTextSmartString : NLSmartString
-    {
-        public NLFixedTextSmartString(string text) : base(text)
-        {
         }
     }
 
