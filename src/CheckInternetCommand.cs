@@ -2,7 +2,7 @@ using Brimeto.SCS900.Framework;
 using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.Resources;
 
-// workflow that checks for an internet connection
+// command that checks for an internet connection
 internal class CheckInternetCommand : AsynchronousCommand
 {
   bool m_bConnected = false;

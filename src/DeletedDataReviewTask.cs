@@ -269,7 +269,7 @@ class DeletedDataReviewTask : WorkflowPanelTask
         }
 
         //Deal with directories
-        DirectoryInfo newFile = new DirectoryInfo(Path.Combine(Path.GetTempPath(),TccSyncTask.CurrentSiteName));
+        DirectoryInfo archiveDirectory = new DirectoryInfo(Path.Combine(Path.GetTempPath(),TccSyncTask.CurrentSiteName));
         if (mFinishedWOs != null && mFinishedWOs.Count > 0)
         {
             foreach (DirectoryInfo selectedDirectory in mFinishedWOs)
@@ -295,15 +295,15 @@ class DeletedDataReviewTask : WorkflowPanelTask
                 {
                     if (!mArchiveCreated)
                     {
-                        if (newFile.Exists)
-                            newFile.Delete(true);
+                        if (archiveDirectory.Exists)
+                            archiveDirectory.Delete(true);
 
-                        newFile.Create();
+                        archiveDirectory.Create();
                     }
 
                     //Archive the directory
                     mArchiveCreated = true;
-                    selectedDirectory.MoveTo(Path.Combine(newFile.FullName, selectedDirectory.Name));
+                    selectedDirectory.MoveTo(Path.Combine(archiveDirectory.FullName, selectedDirectory.Name));
                 }
                 catch (Exception)
                 {
@@ -323,17 +323,17 @@ class DeletedDataReviewTask : WorkflowPanelTask
 
                 try
                 {
-                    if (!newFile.Exists)
+                    if (!archiveDirectory.Exists)
                     {
                         if (!mArchiveCreated)
                         {
-                            newFile.Create();
+                            archiveDirectory.Create();
                             mArchiveCreated = true;
                         }
                     }
 
                     mArchiveCreated = true;
-                    selectedFiles.MoveTo(Path.Combine(newFile.FullName, selectedFiles.Name));
+                    selectedFiles.MoveTo(Path.Combine(archiveDirectory.FullName, selectedFiles.Name));
                 }
                 catch (Exception)
                 {
@@ -345,8 +345,8 @@ class DeletedDataReviewTask : WorkflowPanelTask
         //set the correct param value
         if (mArchiveCreated)
         {
-            TccSyncTask.CurrentTcc.ArchiveDirectory = newFile;
-            Args.SetData(TccArgs.ARCHIVE_DIR, newFile);
+            TccSyncTask.CurrentTcc.ArchiveDirectory = archiveDirectory;
+            Args.SetData(TccArgs.ARCHIVE_DIR, archiveDirectory);
         }
         errorMsg = NLSmartString.Empty;
         return true;

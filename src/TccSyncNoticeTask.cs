@@ -21,7 +21,7 @@ internal class TccSyncNoticeTask : WorkflowPanelTask
     {
         IGCStaticTextControl textControl = UIFactory.CreateStaticTextControl();
         textControl.IsMultiLine = true;
-        panel.AddControl((IGCUIControl)textControl);
+        panel.AddControl(textControl);
         base.ShowOkButton(false);
         base.ShowCancelButton(false);
         return true;

@@ -22,7 +22,7 @@ internal class TccSyncSummaryTask : WorkflowPanelTask
         IGCStaticTextControl textControl = UIFactory.CreateStaticTextControl();
         textControl.IsMultiLine = true;
         textControl.StaticText = NLSmartString.FromFixedText(TccSyncTask.CurrentTcc.WOAndDesignsFromLastSync);
-        panel.AddControl((IGCUIControl)textControl);
+        panel.AddControl(textControl);
         base.ShowOkButton(false);
         base.ShowCancelButton(false);
         return true;
